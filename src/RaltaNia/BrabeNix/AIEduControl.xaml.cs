@@ -1,0 +1,80 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Threading;
+using RaltaNia;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Xml.Serialization;
+using System.Windows.Markup;
+using System.Runtime.InteropServices.ComTypes;
+using RaltaNia.AIEdu.Visual;
+using RaltaNia.Tello.ProgrameAlgorithm;
+using RaltaNia.AIEdu.Control;
+
+namespace RaltaNia.BrabeNix
+{
+    public partial class AIEduControl : UserControl
+    {
+        #region 数据定义
+        private bool loaded = false;
+        private bool mouseOut = false;
+
+        private int pageIndex;
+        #endregion
+        public AIEduControl()
+        {
+            InitializeComponent();
+            LoadFrame();
+        }
+
+        #region 事件
+        private void OnBtnBack(object sender, MouseButtonEventArgs e)
+        {
+            VerionChecker.Instance.Stop();
+
+            ((AIEduLoadModelPage)frame.Content).CloseUpdater();
+
+            MainThreadEventCenter.Instance.PostEvent(new BackToHomeEvent());
+        }
+
+        private void LoadFrame()
+        {
+            try
+            {
+                frame.Navigate(new Uri("pack://application:,,,/AIEdu/Visual/AIEduLoadModelPage.xaml"), UriKind.Relative);
+            }
+            catch (Exception ex)
+            {
+                Shell.WriteLine(2, ex.Message);
+            }
+        }
+        private void OnAIUpgrade(object sender, RoutedEventArgs e)
+        {
+
+            try
+            {
+                frame.Navigate(new Uri("pack://application:,,,/AIEdu/Visual/AIEduLoadModelPage.xaml"), UriKind.Relative);
+            }
+            catch (Exception ex)
+            {
+                Shell.WriteLine(2, ex.Message);
+            }
+        }
+        private void OnHubUpgrade(object sender, RoutedEventArgs e)
+        {
+
+            try
+            {
+                frame.Navigate(new Uri("pack://application:,,,/AIEdu/Visual/HubUpgrade.xaml"), UriKind.Relative);
+            }
+            catch (Exception ex)
+            {
+                Shell.WriteLine(2, ex.Message);
+            }
+        }
+        #endregion
+    }
+}

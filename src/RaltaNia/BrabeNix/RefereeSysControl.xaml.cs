@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.Net.NetworkInformation;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Input;
+using RaltaNia.AIEdu.emarker;
+using System.Windows.Media.Animation;
+using RaltaNia.BrabeNix;
+
+namespace RaltaNia.BrabeNix
+{
+    /// <summary>
+    /// RefereeSysControl.xaml 的交互逻辑
+    /// </summary>
+    public partial class RefereeSysControl : UserControl
+    {
+        #region 方法定义
+        public RefereeSysControl()
+        {
+            InitializeComponent();
+        }
+
+        private void OnComboLanguageLoaded(object sender, RoutedEventArgs e)
+        {
+            List<CategoryInfo> categoryInfos = new List<CategoryInfo>();
+            categoryInfos.Add(new CategoryInfo { Name = "中文", Value = "zh" });
+            categoryInfos.Add(new CategoryInfo { Name = "English", Value = "en" });
+            categoryInfos.Add(new CategoryInfo { Name = "日本語の", Value = "ja" });
+
+            combLanguage.ItemsSource = categoryInfos;
+            combLanguage.DisplayMemberPath = "Name"; // 显示名称字段
+            combLanguage.SelectedValuePath = "Value"; // 选中项的值字段
+            combLanguage.SelectedIndex = 0;
+        }
+
+        private void OnLanguageSelected(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        {
+            String name = ((ComboBoxItem)((ComboBox)sender).SelectedItem).Name;
+            if (!String.IsNullOrEmpty(name))
+            {
+                LanguageManager.Instance.LanguageChange(name, this);
+            }
+        }
+        #endregion
+
+        #region 响应事件
+
+        private void OnbtnUpdateDevice(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                frame.Navigate(new Uri("pack://application:,,,/refereeSys_Pages/RefereeUpdatePage.xaml"), UriKind.Relative);
+            }
+            catch (Exception ex)
+            {
+                Shell.WriteLine(2, ex.Message);
+            }
+        }
+        private void OnBtnBack(object sender, MouseButtonEventArgs e)
+        {
+            MainThreadEventCenter.Instance.PostEvent(new BackToDevicePageEvent());
+        }
+        private void OnBtnEmergencyRepair(object sender, RoutedEventArgs e)
+        {
+        }
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            OnbtnUpdateDevice(null,null);
+        }
+        private void OnUnLoaded(object sender, RoutedEventArgs e)
+        {
+
+        }
+        #endregion
+
+    }
+}

@@ -1,0 +1,166 @@
+namespace RaltaNia.uwb_Pages
+{
+    using PdPacket;
+    using RaltaNia.BrabeNix;
+    using System;
+    using System.Collections.ObjectModel;
+    using System.IO;
+    using System.Windows;
+    using System.Windows.Controls;
+
+    public class PosXYZ
+    {
+        public short id;
+        public short x;
+
+        public short y;
+
+        public short z;
+
+        public short yaw;
+
+        public PosXYZ(short _id, short _x, short _y, short _yaw, short _z = 0)
+        {
+            this.x = _x;
+            this.y = _y;
+            this.yaw = _yaw;
+            this.z = _z;
+            this.id = _id;
+        }
+    }
+    public partial class UWBUpdatePage : Page
+    {
+        public UWBUpdatePage()
+        {
+            this.m_data = DataManager.Instance;
+            this.InitializeComponent();
+            this.IistViewUpdateInfo.ItemsSource = this.m_deviceList;
+            MainThreadEventCenter.Instance.AddEvent(0x68, new Action<DeviceUpdateRESEvent>(this.OnDeviceUpdateRESEvent));
+            MainThreadEventCenter.Instance.AddEvent(0x6f, new Action<ConfigDownloadedEvent>(this.OnGetFirmwareCfg));
+            UpdageManager.Instance.GetProductConfig(null, null);
+        }
+        private string LatestAppVersion;
+        private ObservableCollection<ListviewDeviceInfo> m_deviceList = new ObservableCollection<ListviewDeviceInfo>();
+        private DataManager m_data;
+        private void OnGetFirmwareCfg(ConfigDownloadedEvent obj)
+        {
+            ProductAndFirmwareInfo productCfgObj = obj.ProductCfgObj;
+            this.m_data.FirmwareConfigTable = obj.ProductCfgObj;
+            if (productCfgObj == null)
+            {
+                this.LabNet.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                string strVersion = Utility.MakeLongVersionStr(this.m_data.ProductInfo.AppVersion);
+                this.LatestAppVersion = productCfgObj.ListModules[00].ModuleVersion;
+                if (productCfgObj.ListModules[00].ModuleVersion != strVersion)
+                {
+                    this.m_deviceList.Add(new ListviewDeviceInfo(strVersion, productCfgObj.EnforceTime, "Formal", 1));
+                    if (this.m_data.BytesFirmware == null)
+                    {
+                        UpdageManager.Instance.GetProductFirmware();
+                    }
+                }
+                else
+                {
+                    this.m_deviceList.Add(new ListviewDeviceInfo(productCfgObj.ListModules[0].ModuleVersion, productCfgObj.EnforceTime, "Latest version", 0));
+                }
+            }
+        }
+
+        private void OnDeviceUpdateRESEvent(DeviceUpdateRESEvent obj)
+        {
+            if (obj.Result == 0)
+            {
+                new UpdatePopWindowSuccess().ShowDialog();
+                ListviewDeviceInfo item = null;
+                if (this.m_deviceList.Count < 1)
+                {
+                    item = new ListviewDeviceInfo(Utility.MakeLongVersionStr(this.m_data.ProductInfo.AppVersion), DateTime.Now.ToString(), "Latest version", 0);
+                    this.m_deviceList.Add(item);
+                }
+                else
+                {
+                    item = this.m_deviceList[0];
+                    this.m_deviceList.Clear();
+                    item.All = "Latest version";
+                    item.Version = this.LatestAppVersion;
+                    item.StyleIndex = 0;
+                    this.m_deviceList.Add(item);
+                }
+                DeviceManager.Instance.CheckAllDeviceInfo("uwb");
+            }
+            else
+            {
+                new UpdatePopWindowFailed().ShowDialog();
+            }
+        }
+
+        private void ListViewBtnUpdate_Click(object sender, RoutedEventArgs e)
+        {
+            this.m_data.ProgressValue = 0;
+            foreach (string str in Directory.GetFiles("./"))
+            {
+                if (str.EndsWith(".bin") || str.EndsWith(".enc"))
+                {
+                    string item = str;
+                    byte devicetype = (byte)((this.m_data.ProductInfo.SubModuleType << 5) | this.m_data.ProductInfo.SubModuleID);
+                    UpdageManager.Instance.UpdateDevice("uwb", item, this.m_data.Commom_Robot, null, devicetype);
+
+                    UpdatePopWindow window = new UpdatePopWindow(false);
+                    window.Version = "0.0.0.0";
+                    Shell.WriteLine(1, "open pop window");
+                    window.ShowDialog();
+                    Shell.WriteLine(1, "ok");
+                    return;
+                }
+
+                
+            }
+            MessageBox.Show("当前目录没有以.bin或.enc结尾的固件，请拷贝至当前目录");
+        }
+
+        private void OnUpdateFromService(object sender, RoutedEventArgs e)
+        {
+            if (this.m_data.BytesFirmware != null)
+            {
+                Shell.WriteLine(3, "select update version is :{0}", new object[] { this.LatestAppVersion });
+                this.m_data.ProgressValue = 0;
+                byte devicetype = (byte)((this.m_data.ProductInfo.SubModuleType << 5) | this.m_data.ProductInfo.SubModuleID);
+                UpdageManager.Instance.UpdateDevice("uwb", "firmware.bin.enc", this.m_data.Commom_Robot, null, devicetype);
+                UpdatePopWindow window2 = new UpdatePopWindow(false);
+                window2.Version = this.LatestAppVersion;
+                Shell.WriteLine(1, "open pop window");
+                window2.ShowDialog();
+            }
+            else
+            {
+                MessageBox.Show("正在后台下载固件,请稍后重试");
+            }
+        }
+
+        private void OnTest(object sender, RoutedEventArgs e)
+        {
+            UpdageManager.Instance.test();
+        }
+
+        private void OnUnLoaded(object sender, RoutedEventArgs e)
+        {
+            MainThreadEventCenter.Instance.RemoveEvent(0x68);
+            MainThreadEventCenter.Instance.RemoveEvent(0x6f);
+        }
+
+        private void OnPageLoaded(object sender, RoutedEventArgs e)
+        {
+            if (this.m_data.BTestFlag)
+            {
+                this.BtnLocalUpdate.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                this.BtnLocalUpdate.Visibility = Visibility.Hidden;
+            }
+        }       
+    }
+}
