@@ -1,4 +1,3 @@
-using SharpConfig;
 using System.Windows;
 
 public class ConfigManager

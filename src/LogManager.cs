@@ -5,7 +5,6 @@ using OxyPlot.Series;
 using System.IO.Ports;
 using RJCP.IO.Ports;
 using Microsoft.Win32;
-using SevenZip;
 using System.Windows.Threading;
 using System.Windows.Interop;
 using System.Windows.Automation.Peers;

@@ -27,6 +27,7 @@ namespace RaCtrlBox.DataModel
         public const string AIRCRAFTTRIGGER = "aircrafttrigger";
         public const string PC = "pc";
         public const string EMARKER = "emarker"; //电子标签
+        public const int PackagePayloadLenth = ProtocolMicroDef.FIRMWAR_BLOCK_SIZE; //升级数据包大小
 
         //当输入type，id 输出 deviceKey
         //例如 输入 9，id=0  --> "motor"

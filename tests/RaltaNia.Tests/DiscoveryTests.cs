@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using RaltaNia.Devices;
+using Xunit;
+
+namespace RaltaNia.Tests
+{
+    [Collection("program")]
+    public class DiscoveryTests
+    {
+        [Fact]
+        public void ServicesBindDevicesToPortsAndNoticeUnplug()
+        {
+            var received = new List<string>();
+            int portChanged = 0;
+            Action<PackageReceivedEvent> onPackage = e => { lock (received) received.Add(e.device); };
+            Action<TellPortChangedToUIEvent> onChanged = e => portChanged = e.flag;
+            MainThreadEventCenter.Instance.AddEvent(EventsCode.PackageReceived, onPackage);
+            MainThreadEventCenter.Instance.AddEvent(EventsCode.TellPortChangedToUI, onChanged);
+            try
+            {
+                var gm6020 = new V3Module("COM201", 9, (2 << 5) | 1);
+                var uwb = new V3Module("COM202", 14, (1 << 5) | 1);
+                ProgramFixture.Plug("motorGM6020");
+                Assert.Contains("uwb", ProgramFixture.Devices);
+                lock (received)
+                    Assert.Contains("motorGM6020", received);
+
+                ProgramFixture.PostToService(ServiceID.SerialportService, new TellCurrentDeviceEvent("uwb"));
+                ProgramFixture.Unplug(uwb, "uwb");
+                Assert.True(ProgramFixture.WaitFor(() => portChanged == -1));
+                Assert.Contains("motorGM6020", ProgramFixture.Devices);
+                ProgramFixture.Unplug(gm6020, "motorGM6020");
+            }
+            finally
+            {
+                MainThreadEventCenter.Instance.RemoveDelEvent(EventsCode.PackageReceived, onPackage);
+                MainThreadEventCenter.Instance.RemoveDelEvent(EventsCode.TellPortChangedToUI, onChanged);
+            }
+        }
+    }
+}
