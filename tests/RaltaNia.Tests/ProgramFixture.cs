@@ -3,6 +3,9 @@ using System.IO;
 using System.Threading;
 using Xunit;
 
+// The serial service scans every COMn link, so tests with stand-ins run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RaltaNia.Tests
 {
     /// <summary>
