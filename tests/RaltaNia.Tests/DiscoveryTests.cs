@@ -23,8 +23,7 @@ namespace RaltaNia.Tests
             {
                 var gm6020 = new V3Module("COM201", 9, (2 << 5) | 1);
                 var uwb = new V3Module("COM202", 14, (1 << 5) | 1);
-                ProgramFixture.Plug("motorGM6020");
-                Assert.Contains("uwb", ProgramFixture.Devices);
+                ProgramFixture.Plug("motorGM6020", "uwb");
                 lock (received)
                     Assert.Contains("motorGM6020", received);
 

@@ -25,11 +25,11 @@ namespace RaltaNia.Tests
         /// <summary>The connected devices, as the device page last heard them.</summary>
         public static string[] Devices = new string[0];
 
-        /// <summary>Tells the serial service that ports changed, as the program does, and waits for the device.</summary>
-        public static void Plug(string key)
+        /// <summary>Tells the serial service that ports changed, as the program does, and waits for the devices.</summary>
+        public static void Plug(params string[] keys)
         {
             PostToService(ServiceID.SerialportService, new CheckSerialPortEvent(null));
-            Assert.True(WaitFor(() => Array.IndexOf(Devices, key) >= 0), key + " not found");
+            Assert.True(WaitFor(() => Array.TrueForAll(keys, k => Array.IndexOf(Devices, k) >= 0)), string.Join(",", keys) + " not found");
         }
 
         public static void Unplug(IDisposable device, string key)
