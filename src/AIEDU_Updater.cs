@@ -168,21 +168,21 @@ public class AIEduUpdater
         {
             length += _proto.GetType() == typeof(byte[]) ? ((byte[])_proto).Length : Marshal.SizeOf(_proto);
         }
-        header.data_length = (ushort)length;
+        header.data_length = (ushort)(length - header_length);
 
-        header.crc16 = AIEduCRC16.CRC16(ObjectsToBytes(header));
+        header.crc16 = AIEduCRC16.GetCRC16(ObjectsToBytes(header), 0, header_length - 2);
 
         byte[] headerbytes = Utility.StrcutToBytes(header);
         byte[] cmdidbytes = Utility.StrcutToBytes(cmdid);
         byte[] protobytes = Utility.StrcutToBytes(_proto);
 
-        byte[] buffer = new byte[length];
+        byte[] buffer = new byte[length + 2];
         MemoryStream ms = new MemoryStream(buffer);
         ms.Write(headerbytes, 0, headerbytes.Length);
         ms.Write(cmdidbytes, 0, 2);
         ms.Write(protobytes, 0, protobytes.Length);
 
-        ushort tailcrc = CRCCheck.GetCRC16(buffer);
+        ushort tailcrc = AIEduCRC16.GetCRC16(buffer, 0, length);
         ms.Write(Utility.StrcutToBytes(tailcrc), 0, 2);
 
         byte[] result = ms.ToArray();

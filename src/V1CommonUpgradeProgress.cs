@@ -281,6 +281,7 @@ class V1CommonUpgradeProgress
             Shell.LogSuc(" 恭喜！升级成功,正在重启中...");
             status = "恭喜！升级成功,设备会自动重启";
             SetLog(status);
+            ReBootModel();
         }
         else
         {
