@@ -35,8 +35,6 @@ public static class CRCCheck
     /// <summary>Tello 帧头校验 (初值0x77)</summary>
     public static byte GetCRC8(byte[] data, int offset, int len) { return CRC8(data, offset, len, CRC8_INIT_V1); }
 
-    public static ushort GetCRC16(byte[] data) { return CRC16(data, data.Length, CRC16_INIT); }
-
     public static ushort GetCRC16(byte[] data, int len) { return CRC16(data, len, CRC16_INIT); }
 
     public static ushort GetCRC16(byte[] data, int len, ushort init) { return CRC16(data, len, init); }

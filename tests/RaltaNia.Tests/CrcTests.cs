@@ -13,7 +13,6 @@ namespace RaltaNia.Tests
         public void Crc16RefereeIsMcrf4xx()
         {
             Assert.Equal(0x6F91, CRCCheck.GetCRC16(Check, Check.Length));
-            Assert.Equal(0x6F91, CRCCheck.GetCRC16(Check));
             Assert.Equal(0x2189, CRCCheck.GetCRC16(Check, Check.Length, 0)); // KERMIT
         }
 
