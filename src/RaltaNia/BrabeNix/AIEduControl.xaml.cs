@@ -11,8 +11,6 @@ using System.Xml.Serialization;
 using System.Windows.Markup;
 using System.Runtime.InteropServices.ComTypes;
 using RaltaNia.AIEdu.Visual;
-using RaltaNia.Tello.ProgrameAlgorithm;
-using RaltaNia.AIEdu.Control;
 
 namespace RaltaNia.BrabeNix
 {

@@ -5,10 +5,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using RaltaNia.AIEdu.emarker;
 using RaltaNia.BrabeNix;
 using System.Windows.Media.Animation;
-using static AIEduLicense.EnumUtils;
 
 namespace RaltaNia.BrabeNix
 {

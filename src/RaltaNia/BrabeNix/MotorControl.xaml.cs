@@ -3,10 +3,8 @@ using System.Net.NetworkInformation;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using RaltaNia.AIEdu.emarker;
 using RaltaNia.BrabeNix;
 using System.Windows.Media.Animation;
-using static AIEduLicense.EnumUtils;
 
 namespace RaltaNia.BrabeNix
 {

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using RaltaNia.AIEdu.emarker;
 using System.Windows.Media.Animation;
 using RaltaNia.BrabeNix;
 

@@ -94,10 +94,4 @@ namespace RaltaNia.BrabeNix
         }
 
     }
-
-    public class CategoryInfo//构建用来绑定的类
-    {
-        public string Name { get; set; }
-        public string Value { get; set; }
-    }
 }

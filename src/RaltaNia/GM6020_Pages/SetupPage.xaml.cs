@@ -1,4 +1,3 @@
-using RaltaNia.Models;
 
 using System;
 using System.Collections.Generic;
@@ -278,16 +277,13 @@ namespace RaltaNia.GM6020_Pages
 
                 for (int i = 0; i < m_StandardColle.Count; i++)
                 {
-                    dataPoint.X = m_StandardColle[i].X - 1;
-                    dataPoint.Y = m_StandardColle[i].Y;
+                    dataPoint = new DataPoint(m_StandardColle[i].X - 1, m_StandardColle[i].Y);
                     m_StandardColle[i] = dataPoint;
 
-                    dataPoint.X = m_rotationColle[i].X - 1;
-                    dataPoint.Y = m_rotationColle[i].Y;
+                    dataPoint = new DataPoint(m_rotationColle[i].X - 1, m_rotationColle[i].Y);
                     m_rotationColle[i] = dataPoint;
 
-                    dataPoint.X = m_rotSpeedColle[i].X - 1;
-                    dataPoint.Y = m_rotSpeedColle[i].Y;
+                    dataPoint = new DataPoint(m_rotSpeedColle[i].X - 1, m_rotSpeedColle[i].Y);
                     m_rotSpeedColle[i] = dataPoint;
                 }
             }

@@ -1,6 +1,5 @@
 namespace RaltaNia.UserControls
 {
-    using PdPacket;
     using RefereeSys_Pages;
     using System;
     using System.Collections.Generic;

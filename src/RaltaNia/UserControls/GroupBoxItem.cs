@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using PdPacket;
 
 namespace RaltaNia.UserControls
 {

@@ -1,6 +1,5 @@
 namespace RaltaNia.uwb_Pages
 {
-    using PdPacket;
     using RaltaNia.BrabeNix;
     using System;
     using System.Collections.ObjectModel;

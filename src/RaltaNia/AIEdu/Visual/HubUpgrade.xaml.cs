@@ -1,9 +1,5 @@
-using RJCP.IO.Ports;
-using AIEduLicense;
-using RaltaNia.AIEdu.Simulator;
 using RaltaNia.BrabeNix;
 using RaltaNia.Tello.Visuals;
-using RaltaNia.Tello.Visuals.PythonUI;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,8 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using static AIEduLicense.EnumUtils;
-using static RaltaNia.Tello.Visuals.ScratchUI.GameCompilationWindow;
 
 namespace RaltaNia.AIEdu.Visual
 {
@@ -62,30 +56,30 @@ namespace RaltaNia.AIEdu.Visual
 
         private void OnVersionRsp(AIHUBEvent ev)
         {
-            upgrade_progress.OnVersionRsp((AIHUB.TrasportAIHUB.v1_version_rsp)ev.proto);
+            upgrade_progress.OnVersionRsp((v1_version_rsp)ev.proto);
         }
         private void OnPreUpgradeRsp(AIHUBEvent ev)
         {
-            upgrade_progress.OnPreUpgradeRsp((AIHUB.TrasportAIHUB.v1_upgrade_rsp)ev.proto);
+            upgrade_progress.OnPreUpgradeRsp((v1_upgrade_rsp)ev.proto);
         }
         private void OnStartUpgradeRsp(AIHUBEvent ev)
         {
-            upgrade_progress.OnStartUpgradeRsp((AIHUB.TrasportAIHUB.v1_firmware_data_rsp)ev.proto);
+            upgrade_progress.OnStartUpgradeRsp((v1_firmware_data_rsp)ev.proto);
         }
         private void OnDataTransRsp(AIHUBEvent ev)
         {
             retrans.StopCounter();
-            upgrade_progress.OnDataTransRspWithResTran((AIHUB.TrasportAIHUB.v1_firmware_data_trans_rsp)ev.proto);
+            upgrade_progress.OnDataTransRspWithResTran((v1_firmware_data_trans_rsp)ev.proto);
 
         }
         private void OnFinishUpgradeRsp(AIHUBEvent ev)
         {
-            upgrade_progress.OnFinishUpgradeRsp((AIHUB.TrasportAIHUB.v1_trans_finsh_rsp)ev.proto);
+            upgrade_progress.OnFinishUpgradeRsp((v1_trans_finsh_rsp)ev.proto);
             Shell.Log("重传次数是{0}", retransCount);
         }
         private void OnRebootRsp(AIHUBEvent ev)
         {
-            upgrade_progress.OnRebootRsp((AIHUB.TrasportAIHUB.v1_reboot_rsp)ev.proto);
+            upgrade_progress.OnRebootRsp((v1_reboot_rsp)ev.proto);
         }
 
         private void OnUpdateLoop(object sender, EventArgs e)

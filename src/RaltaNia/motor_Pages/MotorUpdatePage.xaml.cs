@@ -6,7 +6,6 @@ namespace RaltaNia.Pages
     using System.Windows.Controls;
     using System.Windows.Input;
     using System.Windows.Interop;
-    using PelsaNoTool.Resource;
     using RaltaNia.BrabeNix;
 	using System.IO;
 

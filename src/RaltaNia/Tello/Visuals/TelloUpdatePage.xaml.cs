@@ -1,4 +1,3 @@
-using RaltaNia.MessageBoxUI;
 using RaltaNia.BrabeNix;
 using System;
 using System.Collections.Generic;
@@ -11,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using static RaltaNia.Tello.TelloUpdateData;
 
 namespace RaltaNia.Tello_Pages
 {
@@ -128,8 +126,8 @@ namespace RaltaNia.Tello_Pages
                 {
                     if (telloUpdating != null || stepWindow != null || firmwareWindow != null)
                         return;
-                    if (versionChecker.Step != TelloUpdateData.CheckerStep.Finish &&
-                        versionChecker.Step != TelloUpdateData.CheckerStep.Failed)
+                    if (versionChecker.Step != CheckerStep.Finish &&
+                        versionChecker.Step != CheckerStep.Failed)
                         return;
                     else
                     {

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace RaltaNia
+{
+    public partial class App : Application
+    {
+    }
+}
