@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using RaltaNia.Devices;
 using Xunit;
@@ -176,7 +177,10 @@ namespace RaltaNia.Tests
             string xml = "<product id=\"tello\" version=\"1.0.0.1\" enforce_time=\"2020-04-01\">"
                 + "<module id=\"2401\" name=\"wifi\" version=\"1.2.3.4\" firmware=\"tt_wifi.bin\"/>"
                 + "<module id=\"2402\" name=\"esp32\" version=\"1.0.2.0\" firmware=\"tt_arduino.bin\"/></product>";
-            int port = new Random().Next(20000, 30000);
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
             var http = new HttpListener();
             http.Prefixes.Add("http://127.0.0.1:" + port + "/");
             http.Start();
