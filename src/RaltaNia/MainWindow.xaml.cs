@@ -32,6 +32,7 @@ namespace RaltaNia
             MainThreadEventCenter.Instance.AddEvent(EventsCode.BackToDevicePage, new Action<BackToDevicePageEvent>(e => ShowHome()));
             MainThreadEventCenter.Instance.AddEvent(EventsCode.BackToHome, new Action<BackToHomeEvent>(e => ShowHome()));
             MainThreadEventCenter.Instance.AddEvent(EventsCode.TellPortChangedToUI, new Action<TellPortChangedToUIEvent>(OnPortChanged));
+            MainThreadEventCenter.Instance.AddEvent(EventsCode.LoginAck, new Action<LoginAckEvent>(e => DataManager.Instance.Login = true));
 
             ServiceManager.Instance.Init();
             //更新服务器地址，设置 RALTANIA_SERVER 时指向别处
@@ -93,14 +94,12 @@ namespace RaltaNia
 
         private void OnBtnTello(object sender, RoutedEventArgs e)
         {
-            //TODO(issues 8/9): TelloControl is out of the build until VerionChecker, LoginWindow and TelloUpdatePage's classes exist:
-            //ShowControl(new TelloControl());
+            ShowControl(new TelloControl());
         }
 
         private void OnBtnAIEdu(object sender, RoutedEventArgs e)
         {
-            //TODO(issues 8/9): AIEduControl is out of the build until VerionChecker exists:
-            //ShowControl(new AIEduControl());
+            ShowControl(new AIEduControl());
         }
 
         private void OnBtnForum(object sender, RoutedEventArgs e)

@@ -45,6 +45,7 @@ namespace RaltaNia.BrabeNix
             VerionChecker.Instance.Stop();
             var switchPage = ((TelloUpdatePage)frame.Content);
             switchPage.CloseUpdate();
+            switchPage.Close();
             MainThreadEventCenter.Instance.PostEvent(new BackToHomeEvent());
         }
 

@@ -762,6 +762,7 @@ namespace RaltaNia.Tello_Pages
         /// </summary>
         public void Close()
         {
+            updateTimer.Stop();
             CloseWindows();
             CloseTempPort();
         }
