@@ -18,6 +18,7 @@ namespace RaltaNia.Tests
             foreach (string f in Directory.GetFiles(".", "COM*"))
                 File.Delete(f);
             MainThreadEventCenter.Instance.AddEvent(EventsCode.NotifyDevicePage, new Action<NotifyDevicePageEvent>(e => Devices = e.ports));
+            var unused = DeviceManager.Instance;
             ServiceManager.Instance.Init();
             ServiceManager.Instance.Run();
         }
