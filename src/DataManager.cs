@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using MotorUtility;
 using PelsaNo.DataStruct;
 
@@ -20,13 +21,38 @@ public class ProductInfoEntity
 }
 
 /// <summary>
-/// UWB 地图本地配置
+/// UWB 地图本地配置，保存为 key=value 文本
 /// </summary>
 public class LocalConfigEntity
 {
+    public const string FileName = "localconfig.txt";
     public string Mappath;
     public int Realwidth;
     public int Realheight;
+
+    public void Load()
+    {
+        if (!File.Exists(FileName))
+            return;
+        foreach (string line in File.ReadAllLines(FileName))
+        {
+            int i = line.IndexOf('=');
+            if (i < 0)
+                continue;
+            string key = line.Substring(0, i), value = line.Substring(i + 1);
+            if (key == "Mappath")
+                Mappath = value.Length > 0 ? value : null;
+            else if (key == "Realwidth")
+                int.TryParse(value, out Realwidth);
+            else if (key == "Realheight")
+                int.TryParse(value, out Realheight);
+        }
+    }
+
+    public void Save()
+    {
+        File.WriteAllText(FileName, string.Format("Mappath={0}\nRealwidth={1}\nRealheight={2}\n", Mappath, Realwidth, Realheight));
+    }
 }
 
 /// <summary>
