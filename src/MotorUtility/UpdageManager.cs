@@ -39,6 +39,7 @@ namespace MotorUtility
         {
             MainThreadEventCenter.Instance.AddEvent(MainEventType.DEVICE_UPDATE_ACK, OnDeviceUpdateAck);
             MainThreadEventCenter.Instance.AddEvent(MainEventType.DOWNLOAD_FIRMWARE, OnGetFirmware);
+            MainThreadEventCenter.Instance.AddEvent(EventType.ConfigDownloadedEvent, OnGetConfig);
 
         }
 
