@@ -103,5 +103,26 @@ namespace RaltaNia.Tests
             Assert.Equal((byte?)OutputMessageType.OMTUpdateDeviceResult, Update("motorGM6020", Write("gm-mute.bin", Random(600)), gm6020.CpuId, out acks)?.Result);
             ProgramFixture.Unplug(gm6020, "motorGM6020");
         }
+
+        [Fact]
+        public void EmarkerTakesItsOwnEncLayoutAndOrdinaryBins()
+        {
+            var emarker = new V3Module("COM223", 16, 1);
+            ProgramFixture.Plug("emarker");
+            ProgramFixture.PostToService(ServiceID.SerialportService, new TellCurrentDeviceEvent("emarker"));
+
+            // .enc: firmware_file_header2 at 0xBE, data at 0x1E0
+            byte[] data = Random(1000);
+            byte[] image = new byte[0x1E0 + data.Length];
+            Utility.StrcutToBytes(new firmware_file_header2 { receiver = 16, encrypt_type = 1, raw_data_length = (uint)data.Length, raw_checksum = new byte[16] }).CopyTo(image, 0xBE);
+            data.CopyTo(image, 0x1E0);
+            Assert.Equal((byte?)0, Update("emarker", Write("emarker.enc", image), emarker.CpuId, out _, 1)?.Result);
+            Assert.Equal(data, emarker.Firmware);
+
+            byte[] bin = Random(300);
+            Assert.Equal((byte?)0, Update("emarker", Write("emarker.bin", bin), emarker.CpuId, out _, 1)?.Result);
+            Assert.Equal(bin, emarker.Firmware);
+            ProgramFixture.Unplug(emarker, "emarker");
+        }
     }
 }
