@@ -1,4 +1,4 @@
-// Stand-in for a V3 module's bootloader: upgrade start (0x81), data (0x82) and end (0x83). It keeps the
+// Stand-in for a V3 module's bootloader: upgrade start (0x81, for its own CPU id), data (0x82) and end (0x83). It keeps the
 // data in sequence, answers each packet's sequence, and at the end checks what it received: the MD5 of
 // the image against the request's verify_data, or for an encrypted image (it cannot decrypt) that the
 // packets cover exactly the length of the start request (the header's raw length).
@@ -31,7 +31,8 @@ namespace RaltaNia.Devices
                 m_upLength = req.length;
                 m_upEncrypt = req.encrypt_type;
                 m_upData = new List<byte>();
-                return Utility.StrcutToBytes(new upgrade_start_ack_t { ret_code = 0, deviceId = (byte[])CpuId.Clone() });
+                byte ret = (byte)(CpuId.AsSpan().SequenceEqual(req.deviceId) ? 0 : 3); //不是本机的CPU ID
+                return Utility.StrcutToBytes(new upgrade_start_ack_t { ret_code = ret, deviceId = (byte[])CpuId.Clone() });
             };
             Handlers[ProtocolCommand.CMD_ID_UPGRADE_DATA] = (h, p) =>
             {

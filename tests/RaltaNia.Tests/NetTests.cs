@@ -52,7 +52,7 @@ namespace RaltaNia.Tests
             var gm6020 = new V3Module("COM222", 9, (2 << 5) | 1);
             ProgramFixture.Plug("motorGM6020");
             ProgramFixture.PostToService(ServiceID.SerialportService, new TellCurrentDeviceEvent("motorGM6020"));
-            Assert.Equal((byte?)0, UpdateTests.Update("motorGM6020", "firmware.bin.enc", gm6020.CpuId, out _)?.Result);
+            Assert.Equal((byte?)0, UpdateTests.Update("motorGM6020", "firmware.bin.enc", null, out _)?.Result);
             Assert.Equal(data, gm6020.Firmware);
             ProgramFixture.Unplug(gm6020, "motorGM6020");
         }
