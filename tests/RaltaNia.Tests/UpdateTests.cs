@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using MotorUtility;
 using RaltaNia.Devices;
@@ -50,10 +49,8 @@ namespace RaltaNia.Tests
             byte[] header = Utility.StrcutToBytes(new firmware_file_header
             {
                 module = new module_property_t { type = 9, id = GM6020Id },
-                firmware_version = 0x01020305,
                 encrypt_type = 1,
                 raw_data_length = (uint)data.Length,
-                raw_check_type = 1,
                 raw_checksum = MD5.HashData(data),
             });
             return header.Concat(data).Concat(MD5.HashData(data)).ToArray();
@@ -105,7 +102,7 @@ namespace RaltaNia.Tests
         }
 
         [Fact]
-        public void EmarkerTakesItsOwnEncLayoutAndOrdinaryBins()
+        public void EmarkerUpdatesByItsOwnEncLayoutOrAsABin()
         {
             var emarker = new V3Module("COM223", 16, 1);
             ProgramFixture.Plug("emarker");
