@@ -121,5 +121,17 @@ namespace RaltaNia.Tests
             Assert.Equal(bin, emarker.Firmware);
             ProgramFixture.Unplug(emarker, "emarker");
         }
+
+        [Fact(Skip = "needs DeviceManager to route \"emarker\" packages (case DeviceKeys.EMARKER beside MOTOR_C610)")]
+        public void EmarkerCheckFillsVersions()
+        {
+            var emarker = new V3Module("COM224", 16, 1) { AppVersion = 0x01020399 };
+            ProgramFixture.Plug("emarker");
+            DeviceManager.Instance.CheckAllDeviceInfo("emarker");
+            Assert.True(ProgramFixture.WaitFor(() => DataManager.Instance.App_version == emarker.AppVersion));
+            Assert.Equal(emarker.LoaderVersion, DataManager.Instance.Loader_version);
+            Assert.Equal(emarker.CpuId, DataManager.Instance.Cpu_id);
+            ProgramFixture.Unplug(emarker, "emarker");
+        }
     }
 }
