@@ -61,6 +61,7 @@ public class DeviceManager
                 break;
             case DeviceKeys.MOTOR:
             case DeviceKeys.MOTOR_C610:
+            case DeviceKeys.EMARKER:
                 C620ProtoAnalysis.ProtocalAnalysis(ev.data, ev.device);
                 break;
             case DeviceKeys.UWB:
