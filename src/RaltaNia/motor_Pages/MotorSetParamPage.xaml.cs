@@ -206,15 +206,15 @@ namespace RaltaNia.Pages
             if (m_data.BasicCheckTime.CompareTo(BasicCheckTime) != 0)
             {
                 BasicCheckTime = m_data.BasicCheckTime;
-                if (m_data.bsDeviceCode == 0)
+                if (m_data.bsDeviceCode == 1)
                 {
                     comboBox_Deviceid.SelectedIndex = 0;
                 }
-                else if (m_data.bsDeviceCode == 1)
+                else if (m_data.bsDeviceCode == 2)
                 {
                     comboBox_Deviceid.SelectedIndex = 1;
                 }
-                else if (m_data.bsDeviceCode == 2)
+                else if (m_data.bsDeviceCode == 3)
                 {
                     comboBox_Deviceid.SelectedIndex = 2;
                 }
@@ -441,8 +441,8 @@ namespace RaltaNia.Pages
         private void OnBtnAdvanceParemSet(object sender, RoutedEventArgs e)
         {
             AdvanceParam_Id = Convert.ToByte(comboBox_adDeviceid.Text);
-            AdvanceParam_IeLimit = Convert.ToUInt16(textBoxVol.Text);
-            AdvanceParam_IvLimit = Convert.ToUInt16(textBoxEcu.Text);
+            AdvanceParam_IvLimit = Convert.ToUInt16(textBoxVol.Text);
+            AdvanceParam_IeLimit = Convert.ToUInt16(textBoxEcu.Text);
             AdvanceParam_IsLimit = Convert.ToUInt16(textBoxSpe.Text);
             manager.SetMotorAdvanceInfo(AdvanceParam_Id, AdvanceParam_IvLimit, AdvanceParam_IeLimit, AdvanceParam_IsLimit, "motor");
         }

@@ -76,6 +76,7 @@ namespace RaltaNia.uwb_Pages
 
         private void Onloaded(object sender, RoutedEventArgs e)
         {
+            m_data.LocalCfgEntity.Load();
             if (!String.IsNullOrEmpty(m_data.LocalCfgEntity.Mappath) && File.Exists(m_data.LocalCfgEntity.Mappath))
             {
                 BitmapImage _bitmapImage = new BitmapImage(new Uri(m_data.LocalCfgEntity.Mappath, UriKind.Relative));
@@ -316,6 +317,7 @@ namespace RaltaNia.uwb_Pages
             {
                 m_CanavsDefaultBkBrush = (ImageBrush)myCanvas.Background;
                 m_data.LocalCfgEntity.Mappath = path;
+                m_data.LocalCfgEntity.Save();
             }
         }
         private void OnBtnDrawTrail(object sender, RoutedEventArgs e)
@@ -372,6 +374,7 @@ namespace RaltaNia.uwb_Pages
             //save to config
             m_data.LocalCfgEntity.Realwidth = (int)m_realWidth;
             m_data.LocalCfgEntity.Realheight = (int)m_realHeight;
+            m_data.LocalCfgEntity.Save();
             //set width height to map
             myCanvas.Width = m_realWidth;
             myCanvas.Height = m_realHeight;
@@ -718,6 +721,7 @@ namespace RaltaNia.uwb_Pages
         {
             myCanvas.Background = Brushes.LightGray;
             m_data.LocalCfgEntity.Mappath = null;
+            m_data.LocalCfgEntity.Save();
             m_CanavsDefaultBkBrush = null;
         }
         private void ShowErrsInTrail(bool bSuccess ,byte errcode)
