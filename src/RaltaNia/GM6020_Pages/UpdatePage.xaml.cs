@@ -107,7 +107,7 @@ namespace RaltaNia.GM6020_Pages
                 MessageBox.Show("当前目录没有以.bin或.enc结尾的固件，请拷贝至当前目录");
                 return;
             }
-            byte sub = (byte)(((m_data.ProductInfo.SubModuleType << 5) & m_data.ProductInfo.SubModuleID));
+            byte sub = (byte)(((m_data.ProductInfo.SubModuleType << 5) | m_data.ProductInfo.SubModuleID));
             UpdageManager.Instance.UpdateDevice("motorGM6020", file, m_data.Commom_Robot, m_data.ProductInfo.CpuID,sub);
             RaltaNia.BrabeNix.UpdatePopWindow popMsgBox = new RaltaNia.BrabeNix.UpdatePopWindow(false);
             popMsgBox.Version = "0.0.0.0";
