@@ -67,6 +67,20 @@ public class DeviceManager
             case DeviceKeys.UWB:
                 UWBProtoAnalysis.ProtocalAnalysis(ev.data, ev.device);
                 break;
+            case DeviceKeys.MAINBOARD:
+            case DeviceKeys.STRIKE:
+            case DeviceKeys.SPEEDDETECT:
+            case DeviceKeys.RFID:
+            case DeviceKeys.BLOODBAR:
+            case DeviceKeys.CAMERA:
+            case DeviceKeys.VIDEOTRANSFER:
+            case DeviceKeys.WIRELESS:
+            case DeviceKeys.ROBOTCONTROL:
+            case DeviceKeys.BLOODPOOL:
+            case DeviceKeys.TRAP:
+            case DeviceKeys.AIRCRAFTTRIGGER:
+                RefereeProtoAnalysis.ProtocalAnalysis(ev.data, ev.device);
+                break;
         }
     }
 
@@ -88,18 +102,33 @@ public class DeviceManager
 
     void Send(string device, int cmd, object req)
     {
-        byte[] data = req == null ? null : Utility.StrcutToBytes(req);
-        ushort seq;
-        lock (m_receivers)
-            seq = m_seq++;
-        ProtocalManager.SendPackage(device, (ushort)cmd, seq, data, data == null ? 0 : data.Length, Receiver(device));
+        Send(device, cmd, req == null ? null : Utility.StrcutToBytes(req), Receiver(device), null);
     }
 
     /// <summary>
-    /// 查询设备版本及CPU ID
+    /// 经 device 的串口发给指定接收方（裁判系统：主控板后的模块），robot 为空时不指定机器人
+    /// </summary>
+    void Send(string device, int cmd, byte[] data, module_property_t receiver, CRobot_property_t robot)
+    {
+        ushort seq;
+        lock (m_receivers)
+            seq = m_seq++;
+        ProtocalManager.SendPackage(device, (ushort)cmd, seq, data, data == null ? 0 : data.Length, receiver, robot);
+    }
+
+    /// <summary>
+    /// 查询设备版本及CPU ID；主控板为广播查询，主控板及其后的各模块都回复
     /// </summary>
     public void CheckAllDeviceInfo(string device)
     {
+        if (device == DeviceKeys.MAINBOARD)
+        {
+            module_property_t all;
+            all.type = 0xFF;
+            all.id = 0xFF;
+            Send(device, ProtocolCommand.CMD_ID_QUERY_DEVICE_INFO, null, all, null);
+            return;
+        }
         Send(device, ProtocolCommand.CMD_ID_QUERY_DEVICE_INFO, null);
     }
 
@@ -269,6 +298,32 @@ public class DeviceManager
         req.mode = mode;
         req.id = id;
         Send(DeviceKeys.UWB, ProtocolCommand.CMD_UWB_SET_WORK_MODE, req);
+    }
+    #endregion
+
+    #region 裁判系统
+    /// <summary>
+    /// 经 device（主控板）查询其后一个模块的版本及CPU ID
+    /// </summary>
+    public void CheckRefereeModuleInfo(string device, module_property_t module)
+    {
+        Send(device, ProtocolCommand.CMD_ID_QUERY_DEVICE_INFO, null, module, null);
+    }
+
+    /// <summary>
+    /// 读RFID卡，回复为 RFIDReadInfoEvent
+    /// </summary>
+    public void RFID_Read_Req(string deviceKey, module_property_t target, CRobot_property_t robot)
+    {
+        Send(deviceKey, RFID_Protocal_Command.CMD_RFID_READ, null, target, robot);
+    }
+
+    /// <summary>
+    /// 写RFID卡，data 为 RFID_data_t 的8字节
+    /// </summary>
+    public void RFID_WRITE(string deviceKey, module_property_t target, CRobot_property_t robot, byte[] data)
+    {
+        Send(deviceKey, RFID_Protocal_Command.CMD_RFID_WRITE, data, target, robot);
     }
     #endregion
 }

@@ -32,7 +32,7 @@ namespace MotorUtility
 			}
 		}
 
-        public static void SendPackage(string deviceName, UInt16 cmd_id, UInt16 seq, Byte[] data, int data_len, module_property_t receiver)
+        public static void SendPackage(string deviceName, UInt16 cmd_id, UInt16 seq, Byte[] data, int data_len, module_property_t receiver, CRobot_property_t robot = null)
         {
             int len = Marshal.SizeOf(typeof(CommonHeader_V3)) + Marshal.SizeOf(typeof(CommonTail));
             if (data != null && data_len > 0)
@@ -47,6 +47,11 @@ namespace MotorUtility
             hdr.receiver = receiver;
             hdr.robot.type = 0xFF;
             hdr.robot.id = 0;
+            if (robot != null)
+            {
+                hdr.robot.type = robot.type;
+                hdr.robot.id = robot.id;
+            }
             hdr.sender.type = 0x80; //PC发送方
             hdr.sender.id = 0;      //PC发送方
             hdr.seq_num = seq;

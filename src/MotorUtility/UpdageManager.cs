@@ -68,7 +68,7 @@ namespace MotorUtility
                         DirectoryInfo directoryInfo = Directory.CreateDirectory("firmwares");
                         Shell.WriteLine(3,string.Format("Folder {0} has been created", "firmwares"));
                     }
-                    File.WriteAllBytes("firmwares" + "\\" + obj.LocalName + ".bin.enc", obj.FirmwareCache);
+                    File.WriteAllBytes(Path.Combine("firmwares", obj.LocalName + ".bin.enc"), obj.FirmwareCache);
                 }
             }
 
