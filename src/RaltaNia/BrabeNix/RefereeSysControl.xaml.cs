@@ -63,6 +63,7 @@ namespace RaltaNia.BrabeNix
         }
         private void OnBtnEmergencyRepair(object sender, RoutedEventArgs e)
         {
+            frame.Navigate(new Uri("pack://application:,,,/refereeSys_Pages/refereeforceupdarepage.xaml"));
         }
         private void OnLoaded(object sender, RoutedEventArgs e)
         {

@@ -33,6 +33,7 @@ namespace RaltaNia.RefereeSys_Pages
             m_data = DataManager.Instance;
             m_updateMgr = UpdageManager.Instance;
             InitializeComponent();
+            Init();
         }
 
         void Init()
@@ -42,6 +43,12 @@ namespace RaltaNia.RefereeSys_Pages
 
         void InitCombModuleTypeBox()
         {
+            //序号0不对应模块类型
+            comboBox_moduleType.Items.Add(new ComboBoxItem { Content = "-" });
+            for (int i = 1; i <= m_ModTypeComboxHash.Count; i++)
+            {
+                comboBox_moduleType.Items.Add(new ComboBoxItem { Content = DeviceKeys.Dic_DeviceTypeToString[m_ModTypeComboxHash[i]] });
+            }
         }
 
         void OnBtnForceUpdate(object sender, RoutedEventArgs e)
@@ -117,6 +124,8 @@ namespace RaltaNia.RefereeSys_Pages
 
         private void OnFirmwareSelected(object sender, SelectionChangedEventArgs e)
         {
+            if (this.comboBox_firmare.SelectedItem == null)
+                return;
             string moduleId = (string)(this.comboBox_firmare.SelectedItem as ComboBoxItem).Content;
             foreach(var item in m_data.FirmwareConfigTable.ListModules)
             {
@@ -158,14 +167,37 @@ namespace RaltaNia.RefereeSys_Pages
             this.progressBar_update.Value = ev.updateProgress;
         }
 
+        //模块ID下拉框序号即模块ID：装甲模块4个，测速模块2个（17mm、42mm），其他1个
         void ModuleIDSetter(byte moduleType)
         {
-
+            int count = 1;
+            if (moduleType == (byte)Protocal_MoudleType_e.MOUDLE_TYPE_STRIKE)
+                count = 4;
+            else if (moduleType == (byte)Protocal_MoudleType_e.MOUDLE_TYPE_SPEEDDETECT)
+                count = 2;
+            checkbox_ModuleID.Items.Clear();
+            for (int i = 0; i < count; i++)
+            {
+                checkbox_ModuleID.Items.Add(new ComboBoxItem { Content = i.ToString() });
+            }
+            checkbox_ModuleID.SelectedIndex = 0;
         }
 
+        //已下载的配置中该类型模块的固件，按模块ID列出
         void FirmwareSetter(byte moduleType)
         {
-
+            comboBox_firmare.Items.Clear();
+            m_currentEncPath = null;
+            if (m_data.FirmwareConfigTable == null)
+                return;
+            string name = DeviceKeys.Dic_DeviceTypeToString[moduleType];
+            foreach (var item in m_data.FirmwareConfigTable.ListModules)
+            {
+                if (item.ModuleName.ToLower() == name.ToLower())
+                    comboBox_firmare.Items.Add(new ComboBoxItem { Content = item.ModuleID });
+            }
+            if (comboBox_firmare.Items.Count > 0)
+                comboBox_firmare.SelectedIndex = 0;
         }
     }
 }
