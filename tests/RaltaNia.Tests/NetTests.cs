@@ -89,5 +89,30 @@ namespace RaltaNia.Tests
                 MainThreadEventCenter.Instance.RemoveDelEvent(EventsCode.ReqFirmwareDownloaded, onFirmware);
             }
         }
+
+        // The app self-update check (SoftUpdateManager) asks NetService for the app config and compares its version.
+        [Fact]
+        public void AppConfigFromTheServerGivesTheLatestAppVersion()
+        {
+            string version = null;
+            Action<AppConfigDownloadedEvent> onApp = e => version = e.ModuleVersion;
+            MainThreadEventCenter.Instance.AddEvent(MainEventType.DOWNLOAD_APPCONFG, onApp);
+            try
+            {
+                using (Serve(new byte[100]))
+                {
+                    string dir = Path.Combine(Path.GetTempPath(), "raltania-server", "roboassistant");
+                    Directory.CreateDirectory(dir);
+                    File.WriteAllText(Path.Combine(dir, "0.0.0.0.xml"), "<app version=\"V1.0.0.34\"/>");
+                    ServiceManager.Instance.m_svcArr[(int)SerivceIndex.FTP].PostEvent(new AppConfigDownloadEvent("roboassistant", "0.0.0.0"));
+                    Assert.True(ProgramFixture.WaitFor(() => version != null));
+                    Assert.Equal("V1.0.0.34", version);
+                }
+            }
+            finally
+            {
+                MainThreadEventCenter.Instance.RemoveDelEvent(MainEventType.DOWNLOAD_APPCONFG, onApp);
+            }
+        }
     }
 }
