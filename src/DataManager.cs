@@ -89,6 +89,12 @@ public class DataManager
     static readonly DataManager instance = new DataManager();
     public static DataManager Instance { get { return instance; } }
 
+    private DataManager()
+    {
+        //登录应答置登录状态，注销时 TelloControl 清除
+        MainThreadEventCenter.Instance.AddEvent(EventsCode.LoginAck, new Action<LoginAckEvent>(e => Login = true));
+    }
+
     public bool BTestFlag = false;
 
     //设备信息

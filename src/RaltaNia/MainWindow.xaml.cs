@@ -32,7 +32,6 @@ namespace RaltaNia
             MainThreadEventCenter.Instance.AddEvent(EventsCode.BackToDevicePage, new Action<BackToDevicePageEvent>(e => ShowHome()));
             MainThreadEventCenter.Instance.AddEvent(EventsCode.BackToHome, new Action<BackToHomeEvent>(e => ShowHome()));
             MainThreadEventCenter.Instance.AddEvent(EventsCode.TellPortChangedToUI, new Action<TellPortChangedToUIEvent>(OnPortChanged));
-            MainThreadEventCenter.Instance.AddEvent(EventsCode.LoginAck, new Action<LoginAckEvent>(e => DataManager.Instance.Login = true));
             //设备回复（含接入时的设备查询回复）由 DeviceManager 按设备主键分发，填写 DataManager
             _ = DeviceManager.Instance;
 

@@ -239,18 +239,9 @@ namespace RaltaNia.Tests
         [Fact]
         public void LoginRequestIsAcknowledged()
         {
-            bool acked = false;
-            Action<LoginAckEvent> onAck = e => acked = true;
-            MainThreadEventCenter.Instance.AddEvent(EventsCode.LoginAck, onAck);
-            try
-            {
-                ProgramFixture.PostToService(ServiceID.LoginService, new BaseEvent { id = EventsCode.ReqLogin });
-                Assert.True(ProgramFixture.WaitFor(() => acked));
-            }
-            finally
-            {
-                MainThreadEventCenter.Instance.RemoveDelEvent(EventsCode.LoginAck, onAck);
-            }
+            DataManager.Instance.Login = false;
+            ProgramFixture.PostToService(ServiceID.LoginService, new BaseEvent { id = EventsCode.ReqLogin });
+            Assert.True(ProgramFixture.WaitFor(() => DataManager.Instance.Login));
         }
     }
 }
