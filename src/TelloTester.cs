@@ -35,17 +35,19 @@ public class TelloTester
 
     public TestStep Step;
     public string curver;
+    private int m_run;
 
     public void Start(ITelloTestPage page, string version1, string version2)
     {
         Step = TestStep.Loading;
         curver = "";
+        int run = ++m_run;
         Thread thread = new Thread(() =>
         {
             VerionChecker checker = VerionChecker.Instance;
-            while (Step == TestStep.Loading && (checker.Step == CheckerStep.Checking || TelloFirmwareLoader.Instance.Step == TelloLoderStep.Loading))
+            while (Step == TestStep.Loading && run == m_run && (checker.Step == CheckerStep.Checking || TelloFirmwareLoader.Instance.Step == TelloLoderStep.Loading))
                 Thread.Sleep(100);
-            if (Step != TestStep.Loading)
+            if (Step != TestStep.Loading || run != m_run)
                 return;
 
             Step = TestStep.Testing;
@@ -59,7 +61,7 @@ public class TelloTester
 
             //页面结束测试(Finish/Stop)前，记录 WiFi 升级后的版本
             TelloUpdater updater = TelloUpdater.Instance;
-            while (Step == TestStep.Testing)
+            while (Step == TestStep.Testing && run == m_run)
             {
                 if (updater.State == TelloUpdateState.Finish)
                     curver = updater.Version;

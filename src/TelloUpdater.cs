@@ -296,7 +296,7 @@ public class TelloUpdater
         AutoResetEvent signal = new AutoResetEvent(false);
         Action<TelloEvent> handler = ev =>
         {
-            if (ev.isV1 == v1 && (v1 ? ev.headerv1.seqnum : ev.header.seqnum) == seq)
+            if (ack == null && ev.isV1 == v1 && (v1 ? ev.headerv1.seqnum : ev.header.seqnum) == seq)
             {
                 ack = ev.proto;
                 signal.Set();

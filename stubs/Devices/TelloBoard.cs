@@ -25,12 +25,14 @@ namespace RaltaNia.Devices
         public byte[] Firmware;
         /// <summary>Spoils a byte of the first block received (a transmission fault)</summary>
         public bool Corrupt;
+        /// <summary>Holds the answer to the finish (0x74) until it is sent again (a slow link), then answers both at once</summary>
+        public bool SlowFinish;
         public ushort Capacity = 1024;
 
         public readonly PtyPort Port;
         readonly List<byte> m_cache = new List<byte>();
         bool m_upgrade, m_newImage;
-        byte[] m_data, m_md5;
+        byte[] m_data, m_md5, m_held;
         readonly HashSet<uint> m_blocks = new HashSet<uint>();
         long m_received;
         DateTime m_bootUntil;
@@ -179,7 +181,13 @@ namespace RaltaNia.Devices
             ushort crc = CRCCheck.GetCRC16(f, f.Length - 2, 0x3692);
             f[f.Length - 2] = (byte)crc;
             f[f.Length - 1] = (byte)(crc >> 8);
-            Port.Write(f);
+            if (SlowFinish && cmd == 0x74 && m_held == null)
+            {
+                m_held = f;
+                return;
+            }
+            Port.Write(m_held == null ? f : m_held.Concat(f).ToArray());
+            m_held = null;
         }
 
         public void Unplug() { Port.Unplug(); }

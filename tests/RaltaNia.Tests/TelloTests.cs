@@ -21,9 +21,9 @@ namespace RaltaNia.Tests
             public string Port;
             public void StartUpdate(string type)
             {
-                Type = type;
                 if (type == "wifi")
                     TelloUpdater.Instance.Start(Port);
+                Type = type;
             }
         }
 
@@ -82,6 +82,13 @@ namespace RaltaNia.Tests
                     Assert.True(WaitFor(() => TelloTester.Instance.curver == "1.3.0.2"));
                     TelloTester.Instance.Step = TestStep.Finish;
 
+                    // the next unit's test starts at once: its Tello runs a version under test, the last run's update must not set curver
+                    var next = new TestPage();
+                    TelloTester.Instance.Start(next, VerionChecker.Instance.TelloWifiVerion, "");
+                    Assert.True(WaitFor(() => next.Type == "esp32"));
+                    System.Threading.Thread.Sleep(300);
+                    Assert.Equal(VerionChecker.Instance.TelloWifiVerion, TelloTester.Instance.curver);
+
                     Assert.Equal(0, board.CountryCode);
                     cc.Start("COM236", true);
                     Assert.True(WaitFor(() => cc.Step == CheckerStep.Finish));
@@ -115,7 +122,9 @@ namespace RaltaNia.Tests
                     Assert.True(updater.nosn);
                     Assert.Null(board.Firmware);
 
+                    // the finish's answer comes after its resend: the first answer counts, not the one to the resend
                     board.Corrupt = false;
+                    board.SlowFinish = true;
                     updater.Start("COM237");
                     Assert.True(WaitFor(() => updater.State != TelloUpdateState.Updating));
                     Assert.Equal(TelloUpdateState.Finish, updater.State);
