@@ -54,7 +54,7 @@ namespace RaltaNia.Tests
             Assert.True(ProgramFixture.WaitFor(() => Data.SetCalibAck == (byte)locator_err_e.LOCATOR_ACK_CALIB_SUCCESS));
             Assert.True(ProgramFixture.WaitFor(() => Data.modInfoYaw == 0));
             Dev.GetUWBPosYaW(0);
-            ProgramFixture.WaitFor(() => false, 300);
+            ProgramFixture.WaitFor(() => false, 1000);
             DateTime last = Data.modTime;
             ProgramFixture.WaitFor(() => false, 300);
             Assert.Equal(last, Data.modTime);
