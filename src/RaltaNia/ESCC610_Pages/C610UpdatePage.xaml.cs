@@ -10,11 +10,12 @@ using System.Windows.Controls;
 namespace RaltaNia.ESCC610_Pages
 {
     /// <summary>
-    /// C610UpdatePage.xaml 的交互逻辑：C610 电调固件升级（本地文件或服务器固件），同 GM6020 UpdatePage
+    /// C610UpdatePage.xaml 的交互逻辑：C610 电调固件升级（本地文件或服务器固件），同 GM6020 UpdatePage；
+    /// 电子标签升级页以 Device="emarker" 复用此页
     /// </summary>
     public partial class C610UpdatePage : Page
     {
-        const string Device = DeviceKeys.MOTOR_C610;
+        public string Device { get; set; } = DeviceKeys.MOTOR_C610;
         ObservableCollection<ListviewDeviceInfo> m_deviceList = new ObservableCollection<ListviewDeviceInfo>();
         private DataManager m_data = DataManager.Instance;
         private string LatestAppVersion;
@@ -25,8 +26,6 @@ namespace RaltaNia.ESCC610_Pages
             IistViewUpdateInfo.ItemsSource = m_deviceList;
             MainThreadEventCenter.Instance.AddEvent(EventsCode.DeviceUpdateRES, new Action<DeviceUpdateRESEvent>(OnDeviceUpdateRESEvent));
             MainThreadEventCenter.Instance.AddEvent(EventsCode.ReqConfigDownloaded, new Action<ConfigDownloadedEvent>(OnGetFirmwareCfg));
-            UpdageManager.Instance.GetProductConfig(Device, "0.0.0.0");
-            this.Cursor = System.Windows.Input.Cursors.Wait;
         }
 
         private void OnGetFirmwareCfg(ConfigDownloadedEvent ev)
@@ -63,7 +62,7 @@ namespace RaltaNia.ESCC610_Pages
             DeviceManager.Instance.CheckAllDeviceInfo(Device);
         }
 
-        //升级：接收方ID为子类型(高3位)与模块ID(低5位)，设备ID用查询到的CPU ID
+        //升级：接收方ID为子类型(高3位)与模块ID(低5位)，设备ID用查询到的CPU ID；电子标签的 .enc 按其自己的格式（UpdateService）
         private void Update(string file, string version)
         {
             m_data.ProgressValue = 0;
@@ -98,6 +97,8 @@ namespace RaltaNia.ESCC610_Pages
         private void OnPageLoaded(object sender, RoutedEventArgs e)
         {
             BtnLocalUpdate.Visibility = m_data.BTestFlag ? Visibility.Visible : Visibility.Collapsed;
+            UpdageManager.Instance.GetProductConfig(Device, "0.0.0.0");
+            this.Cursor = System.Windows.Input.Cursors.Wait;
         }
     }
 }

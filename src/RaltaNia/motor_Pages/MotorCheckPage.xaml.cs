@@ -5,8 +5,13 @@ using System.Windows.Interop;
 
 namespace RaltaNia.Pages
 {
+    /// <summary>
+    /// 电调版本及CPU ID查询；UWB、电子标签的查询页以各自的 Device/DeviceType 复用此页
+    /// </summary>
     public partial class MotorCheckPage : Page
     {
+        public string Device { get; set; } = DeviceKeys.MOTOR;
+        public string DeviceType { get; set; } = "ESC";
         private System.DateTime CheckTime;
         private DataManager m_data = DataManager.Instance;
         private ObservableCollection<ListViewItem> ListInfo = new ObservableCollection<ListViewItem> { };
@@ -22,7 +27,7 @@ namespace RaltaNia.Pages
                 ListViewItem item = new ListViewItem();
                 item.Height = 50;
                 item.Background = System.Windows.Media.Brushes.White;
-                item.Content = new DeviceInfo(CheckTime.ToString("HH:mm:ss"), "check version..", Utility.MakeLongVersionStr(m_data.Loader_version), Utility.MakeLongVersionStr(m_data.App_version), Utility.hex2string(m_data.Cpu_id, 4), "ESC", m_data.ProductInfo.SubModuleID.ToString());
+                item.Content = new DeviceInfo(CheckTime.ToString("HH:mm:ss"), "check version..", Utility.MakeLongVersionStr(m_data.Loader_version), Utility.MakeLongVersionStr(m_data.App_version), Utility.hex2string(m_data.Cpu_id, 4), DeviceType, m_data.ProductInfo.SubModuleID.ToString());
                 ListInfo.Clear();
                 ListInfo.Add(item);
             }
@@ -34,7 +39,7 @@ namespace RaltaNia.Pages
         }
         private void OnbtnCheck(object sender, RoutedEventArgs e)
         {
-            DeviceManager.Instance.CheckAllDeviceInfo("motor");
+            DeviceManager.Instance.CheckAllDeviceInfo(Device);
         }
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {

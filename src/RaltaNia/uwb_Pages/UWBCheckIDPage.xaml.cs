@@ -1,44 +1,15 @@
-using System.Collections.ObjectModel;
-using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Interop;
 
 namespace RaltaNia.uwb_Pages
 {
+    /// <summary>
+    /// UWBCheckIDPage.xaml 的交互逻辑：UWB 版本及CPU ID查询：同电调查询页，设备为 uwb
+    /// </summary>
     public partial class UWBCheckIDPage : Page
     {
-        private System.DateTime CheckTime;
-        private DataManager m_data = DataManager.Instance;
-        private ObservableCollection<ListViewItem> ListInfo = new ObservableCollection<ListViewItem> { };
         public UWBCheckIDPage()
         {
             InitializeComponent();
-        }
-        private void update(ref MSG msg, ref bool handled)
-        {
-            if (m_data.CheckTime.CompareTo(CheckTime) != 0)
-            {
-                CheckTime = m_data.CheckTime;
-                ListViewItem item = new ListViewItem();
-                item.Height = 50;
-                item.Background = System.Windows.Media.Brushes.White;
-                item.Content = new DeviceInfo(CheckTime.ToString("HH:mm:ss"), "check version..", Utility.MakeLongVersionStr(m_data.Loader_version), Utility.MakeLongVersionStr(m_data.App_version), Utility.hex2string(m_data.Cpu_id, 4), "UWB", m_data.ProductInfo.SubModuleID.ToString());
-                ListInfo.Clear();
-                ListInfo.Add(item);
-            }
-        }
-        private void OnPageLoaded(object sender, RoutedEventArgs e)
-        {
-            deviceIistView.ItemsSource = ListInfo;
-            ComponentDispatcher.ThreadFilterMessage += new ThreadMessageEventHandler(update);
-        }
-        private void OnbtnCheck(object sender, RoutedEventArgs e)
-        {
-            DeviceManager.Instance.CheckAllDeviceInfo("uwb");
-        }
-        private void OnUnloaded(object sender, RoutedEventArgs e)
-        {
-            ComponentDispatcher.ThreadFilterMessage -= new ThreadMessageEventHandler(update);
         }
     }
 }
