@@ -15,14 +15,6 @@ namespace RaltaNia.Tests
         static DataManager Data { get { return DataManager.Instance; } }
         static DeviceManager Dev { get { return DeviceManager.Instance; } }
 
-        /// <summary>Runs the request, then waits until the time stamp it fills moves.</summary>
-        static void Await(Func<DateTime> stamp, Action request)
-        {
-            DateTime before = stamp();
-            request();
-            Assert.True(ProgramFixture.WaitFor(() => stamp() != before));
-        }
-
         /// <summary>Runs the set request and returns the MotorBaseSetAckEvent of that kind.</summary>
         static byte AwaitAck(string type, Action request)
         {
@@ -68,7 +60,7 @@ namespace RaltaNia.Tests
 
             //基本参数：0x2F 为 C610SetPage 的 250HZ（频率位 2），方向等位亦回读
             Assert.Equal(0, AwaitAck("base", () => Dev.SetMotorBasicInfo(2, 0, 1, 120, 30, 8000, 0x2F, "motor")));
-            Await(() => Data.BasicCheckTime, () => Dev.CheckMotorBasicInfo("motor"));
+            ProgramFixture.Await(() => Data.BasicCheckTime, () => Dev.CheckMotorBasicInfo("motor"));
             Assert.Equal(new object[] { (byte)2, (byte)1, (ushort)120, (ushort)30, (ushort)8000, (byte)0x2F },
                 new object[] { Data.bsDeviceCode, Data.bsPwm_model, Data.bsPwm_SpeedP, Data.bsPwm_SpeedI, Data.bsPwm_UserMaxSpeed, Data.bsBasicRecode });
             Assert.Equal(2, Utility.BitFormOneByte(Data.bsBasicRecode, 4, 4));
@@ -78,24 +70,24 @@ namespace RaltaNia.Tests
             Assert.Equal(2, AwaitAck("base", () => Dev.SetMotorBasicInfo(3, 0, 0, 1, 1, 1, 0, "motor")));
             Assert.Equal(2, AwaitAck("advance", () => Dev.SetMotorAdvanceInfo(3, 1, 1, 1, "motor")));
             esc.SetRecode = 0;
-            Await(() => Data.BasicCheckTime, () => Dev.CheckMotorBasicInfo("motor"));
+            ProgramFixture.Await(() => Data.BasicCheckTime, () => Dev.CheckMotorBasicInfo("motor"));
             Assert.Equal(120, Data.bsPwm_SpeedP);
 
             //高级参数
             Assert.Equal(0, AwaitAck("advance", () => Dev.SetMotorAdvanceInfo(3, 2400, 1500, 9000, "motor")));
-            Await(() => Data.AdvanceCheckTime, () => Dev.CheckMotorAdvanceInfo("motor"));
+            ProgramFixture.Await(() => Data.AdvanceCheckTime, () => Dev.CheckMotorAdvanceInfo("motor"));
             Assert.Equal(new[] { 3, 2400, 1500, 9000 }, new int[] { Data.adDeviceId, Data.adVlimit, Data.adElimit, Data.adSlimit });
 
             //恢复默认
             Assert.Equal(0, AwaitAck("base", () => Dev.SetMotorBasicInfo(0, 1, 0, 0, 0, 0, 0, "motor")));
-            Await(() => Data.BasicCheckTime, () => Dev.CheckMotorBasicInfo("motor"));
+            ProgramFixture.Await(() => Data.BasicCheckTime, () => Dev.CheckMotorBasicInfo("motor"));
             Assert.Equal(new[] { 1, 0, 0 }, new int[] { Data.bsDeviceCode, Data.bsPwm_SpeedP, Data.bsBasicRecode });
 
             //数据交互：速度模式、电流模式
             Data.edQuepoints.Clear();
-            Await(() => Data.DataExchangeTime, () => Dev.DataExchange(2, 1, 600, "motor"));
+            ProgramFixture.Await(() => Data.DataExchangeTime, () => Dev.DataExchange(2, 1, 600, "motor"));
             Assert.Equal(new[] { 2, 600, 300 }, new int[] { Data.edDeviceid, Data.edSpeed, Data.edEcurrent });
-            Await(() => Data.DataExchangeTime, () => Dev.DataExchange(2, 0, -400, "motor"));
+            ProgramFixture.Await(() => Data.DataExchangeTime, () => Dev.DataExchange(2, 0, -400, "motor"));
             Assert.Equal(new[] { -200, -400 }, new int[] { Data.edSpeed, Data.edEcurrent });
             Assert.Equal(new[] { 600, -200 }, Data.edQuepoints.ToArray());
             ProgramFixture.Unplug(esc, "motor");
@@ -110,13 +102,13 @@ namespace RaltaNia.Tests
 
             var basic = new motor_gm6020_basicparam_set_request_t { dt_id = 2, dt_pwm_model = 3, dt_middle_pos = 4000, dt_poscrc_P = 11, dt_poscrc_I = 12, dt_rotcrc_P = 13, dt_rotcrc_I = 14, dt_rot_usermaxspeed = 300, setpara = 0x15 };
             Assert.Equal(0, AwaitAck("base", () => Dev.SetGM6020MotorBasicInfo("motorGM6020", basic)));
-            Await(() => gm.basicCheckTStamp, () => Dev.CheckGM6020BasicInfo("motorGM6020"));
+            ProgramFixture.Await(() => gm.basicCheckTStamp, () => Dev.CheckGM6020BasicInfo("motorGM6020"));
             Assert.Equal(new[] { 2, 3, 4000, 11, 12, 13, 14, 300, 0x15, 1 }, new int[] { gm.basicParams.dt_id, gm.basicParams.dt_pwm_model, gm.basicParams.dt_middle_pos,
                 gm.basicParams.dt_poscrc_P, gm.basicParams.dt_poscrc_I, gm.basicParams.dt_rotcrc_P, gm.basicParams.dt_rotcrc_I, gm.basicParams.dt_maxrevolution, gm.basicParams.recode, gm.basicParams.SpeedCrcFeedback });
 
             var cl = new motor_gm6020_cl_set_request_t { current_p = 700, current_i = 80, current_flag = 1 };
             Assert.Equal(0, AwaitAck("cl", () => Dev.SetGM602CurrentLoopInfo("motorGM6020", cl)));
-            Await(() => gm.basicCheckTStamp, () => Dev.CheckGM6020CurrentLoopInfo("motorGM6020"));
+            ProgramFixture.Await(() => gm.basicCheckTStamp, () => Dev.CheckGM6020CurrentLoopInfo("motorGM6020"));
             Assert.Equal(new[] { 700, 80, 1 }, new int[] { gm.clParams.current_p, gm.clParams.current_i, gm.clParams.current_flag });
 
             esc.SetRecode = 3;

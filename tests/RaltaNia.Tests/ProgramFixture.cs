@@ -40,6 +40,14 @@ namespace RaltaNia.Tests
             Assert.True(WaitFor(() => Array.IndexOf(Devices, key) < 0), key + " still listed");
         }
 
+        /// <summary>Runs the request, then waits until the time stamp it fills moves.</summary>
+        public static void Await(Func<DateTime> stamp, Action request)
+        {
+            DateTime before = stamp();
+            request();
+            Assert.True(WaitFor(() => stamp() != before));
+        }
+
         public static bool WaitFor(Func<bool> cond, int ms = 10000)
         {
             DateTime end = DateTime.Now.AddMilliseconds(ms);

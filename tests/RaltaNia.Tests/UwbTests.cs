@@ -12,13 +12,6 @@ namespace RaltaNia.Tests
         static DataManager Data { get { return DataManager.Instance; } }
         static DeviceManager Dev { get { return DeviceManager.Instance; } }
 
-        static void Await(Func<DateTime> stamp, Action request)
-        {
-            DateTime before = stamp();
-            request();
-            Assert.True(ProgramFixture.WaitFor(() => stamp() != before));
-        }
-
         [Fact]
         public void AnchorsPositionCalibrationAndWorkMode()
         {
@@ -27,19 +20,19 @@ namespace RaltaNia.Tests
             Assert.True(ProgramFixture.WaitFor(() => Data.UWBType == 2 && Data.UWBID == 1));
 
             //基站坐标：设置后读回；拒绝的设置与不存在的基站给出错误
-            Await(() => Data.SetAnchAckTime, () => Dev.SetUWBAnchPos(3, 300, 400, 0));
+            ProgramFixture.Await(() => Data.SetAnchAckTime, () => Dev.SetUWBAnchPos(3, 300, 400, 0));
             Assert.Equal(0, Data.SetAnchAck);
-            Await(() => Data.anchTime, () => Dev.GetUWBAnchPos(3));
+            ProgramFixture.Await(() => Data.anchTime, () => Dev.GetUWBAnchPos(3));
             Assert.Equal(new[] { 3, 300, 400, 0 }, new int[] { Data.anchId, Data.anchX, Data.anchY, Data.anchZ });
             uwb.SetRecode = 2;
-            Await(() => Data.SetAnchAckTime, () => Dev.SetUWBAnchPos(3, 1, 1, 1));
+            ProgramFixture.Await(() => Data.SetAnchAckTime, () => Dev.SetUWBAnchPos(3, 1, 1, 1));
             Assert.Equal(2, Data.SetAnchAck);
             uwb.SetRecode = 0;
-            Await(() => Data.SetAnchAckTime, () => Dev.SetUWBAnchPos(9, 1, 1, 1));
+            ProgramFixture.Await(() => Data.SetAnchAckTime, () => Dev.SetUWBAnchPos(9, 1, 1, 1));
             Assert.Equal((byte)locator_err_e.LOCATOR_ACK_ERR_ANCH_NORESP, Data.SetAnchAck);
-            Await(() => Data.anchTime, () => Dev.GetUWBAnchPos(9));
+            ProgramFixture.Await(() => Data.anchTime, () => Dev.GetUWBAnchPos(9));
             Assert.Equal(0xFF, Data.anchId);
-            Await(() => Data.anchTime, () => Dev.GetUWBAnchPos(3));
+            ProgramFixture.Await(() => Data.anchTime, () => Dev.GetUWBAnchPos(3));
             Assert.Equal(300, Data.anchX);
 
             //位置推送：距离由基站坐标算出；标定后偏航角清零；关闭后不再推送
@@ -50,7 +43,7 @@ namespace RaltaNia.Tests
             Assert.True(ProgramFixture.WaitFor(() => Data.modInfoX == 300 && Data.modInfoYaw == 90));
             Assert.Equal(new short[] { 316, 316, 316, 300, 316, 316 }, Data.modInfoDist);
             Assert.Equal(100, Data.modInfoY);
-            Await(() => Data.SetCalibAckTime, () => Dev.SetImuCalib());
+            ProgramFixture.Await(() => Data.SetCalibAckTime, () => Dev.SetImuCalib());
             Assert.True(ProgramFixture.WaitFor(() => Data.SetCalibAck == (byte)locator_err_e.LOCATOR_ACK_CALIB_SUCCESS));
             Assert.True(ProgramFixture.WaitFor(() => Data.modInfoYaw == 0));
             Dev.GetUWBPosYaW(0);
@@ -60,10 +53,10 @@ namespace RaltaNia.Tests
             Assert.Equal(last, Data.modTime);
 
             //工作模式：改为 4 号基站；无效模式被拒
-            Await(() => Data.SetWorkModeAckTime, () => Dev.SetUWBWorkMode(2, 4));
+            ProgramFixture.Await(() => Data.SetWorkModeAckTime, () => Dev.SetUWBWorkMode(2, 4));
             Assert.Equal(0, Data.SetWorkModeAck);
             Assert.Equal(new[] { 3, 4 }, new int[] { Data.UWBType, Data.UWBID });
-            Await(() => Data.SetWorkModeAckTime, () => Dev.SetUWBWorkMode(0, 4));
+            ProgramFixture.Await(() => Data.SetWorkModeAckTime, () => Dev.SetUWBWorkMode(0, 4));
             Assert.Equal((byte)locator_err_e.LOCATOR_ACK_ERR_MODE, Data.SetWorkModeAck);
             ProgramFixture.Unplug(uwb, "uwb");
         }
