@@ -28,8 +28,7 @@ public class GM6020ProtoAnalysis
             query_device_info_ack_t package_info = (query_device_info_ack_t)Utility.BytesToStruct(package,
                 commandIndexStart, typeof(query_device_info_ack_t));
 
-            if (!DataManager.Instance.DicDeviceIDs.ContainsKey(_deviceName))
-                DataManager.Instance.DicDeviceIDs.Add(_deviceName, package_info.deviceId);
+            DataManager.Instance.DicDeviceIDs[_deviceName] = package_info.deviceId;
 
             package_info.deviceId.CopyTo(data.Cpu_id, 0);
             data.App_version = package_info.app_version;

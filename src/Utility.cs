@@ -92,7 +92,7 @@ public static class Utility
     public static uint MakeLongVersionInt(string v)
     {
         uint result = 0;
-        string[] parts = v.Trim().Split('.');
+        string[] parts = v.Trim().TrimStart('V', 'v').Split('.');
         for (int i = 0; i < 4; i++)
             result = (result << 8) | (i < parts.Length ? (uint.Parse(parts[i]) & 0xFF) : 0);
         return result;

@@ -114,6 +114,7 @@ namespace MotorUtility
 
         public void GetProductConfig(string productid=null, string productversion =null)
         {
+            m_data.BytesFirmware = null; //换产品：丢弃上一产品缓存的固件
             if (productid != null && productversion != null)
             {
                 ServiceManager.Instance.m_svcArr[(int)SerivceIndex.FTP].PostEvent(new ConfigDownloadEvent(productid, productversion, null));

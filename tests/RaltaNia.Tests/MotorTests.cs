@@ -42,7 +42,7 @@ namespace RaltaNia.Tests
             var esc = new V3Module(com, 9, (byte)((subType << 5) | 3)) { AppVersion = (uint)(0x01020300 + subType) };
             ProgramFixture.Plug(key);
             Data.App_version = 0;
-            Data.DicDeviceIDs.Remove(key);
+            Data.DicDeviceIDs[key] = new byte[12]; //之前插过的同类设备
             Dev.CheckAllDeviceInfo(key);
             Assert.True(ProgramFixture.WaitFor(() => Data.App_version == esc.AppVersion));
             Assert.Equal(esc.LoaderVersion, Data.Loader_version);

@@ -35,11 +35,12 @@ namespace RaltaNia.Tests
             byte[] enc = UpdateTests.Enc(data);
             DataManager m = DataManager.Instance;
             m.FirmwareConfigTable = null;
-            m.BytesFirmware = null;
+            m.BytesFirmware = new byte[10]; //上一产品的固件
             using (Serve(enc))
             {
                 UpdageManager.Instance.GetProductConfig("motorGM6020", "0.0.0.0");
                 Assert.True(ProgramFixture.WaitFor(() => m.FirmwareConfigTable != null));
+                Assert.Null(m.BytesFirmware);
                 Assert.Equal("2024-05-01", m.FirmwareConfigTable.EnforceTime);
                 Assert.Equal("1.2.3.6", m.FirmwareConfigTable.ListModules[0].ModuleVersion);
 
@@ -103,10 +104,10 @@ namespace RaltaNia.Tests
                 {
                     string dir = Path.Combine(Path.GetTempPath(), "raltania-server", "roboassistant");
                     Directory.CreateDirectory(dir);
-                    File.WriteAllText(Path.Combine(dir, "0.0.0.0.xml"), "<app version=\"V1.0.0.34\"/>");
+                    File.WriteAllText(Path.Combine(dir, "0.0.0.0.xml"), "<app version=\"V1.0.0.41\"/>");
                     ServiceManager.Instance.m_svcArr[(int)SerivceIndex.FTP].PostEvent(new AppConfigDownloadEvent("roboassistant", "0.0.0.0"));
                     Assert.True(ProgramFixture.WaitFor(() => version != null));
-                    Assert.Equal("V1.0.0.34", version);
+                    Assert.Equal(0x01000029u, Utility.MakeLongVersionInt(version));
                 }
             }
             finally
