@@ -122,12 +122,16 @@ public class MainThreadEventCenter
         m_queue.Enqueue(e);
     }
 
+    /// <summary>第几次分发</summary>
+    public int DrainCount;
+
     /// <summary>
-    /// UI线程调用：取出所有事件并分发
+    /// UI线程调用：取出分发开始时已在队列的事件并分发，分发中投递的留到下一次
     /// </summary>
     public void Dispatch()
     {
-        while (m_queue.TryDequeue(out BaseEvent e))
+        DrainCount++;
+        for (int n = m_queue.Count; n > 0 && m_queue.TryDequeue(out BaseEvent e); n--)
         {
             Delegate[] handlers;
             lock (m_handlers)

@@ -23,6 +23,9 @@ public class DeviceManager
     string m_exchangeDevice;
     motor_gm6020_data_exchage_request_t m_exchangeReq;
 
+    //最近一次交出基站坐标回复的分发序号
+    int m_anchDrain;
+
     private DeviceManager()
     {
         MainThreadEventCenter.Instance.AddEvent(EventsCode.PackageReceived, new Action<PackageReceivedEvent>(OnPackageReceived));
@@ -65,6 +68,16 @@ public class DeviceManager
                 C620ProtoAnalysis.ProtocalAnalysis(ev.data, ev.device);
                 break;
             case DeviceKeys.UWB:
+                //基站坐标回复每次分发只交一个：界面逐个从 DataManager 读取
+                if (hdr.cmd_Id == ProtocolCommand.CMD_UWB_GET_ANCH_POS)
+                {
+                    if (m_anchDrain == MainThreadEventCenter.Instance.DrainCount)
+                    {
+                        MainThreadEventCenter.Instance.PostEvent(ev);
+                        break;
+                    }
+                    m_anchDrain = MainThreadEventCenter.Instance.DrainCount;
+                }
                 UWBProtoAnalysis.ProtocalAnalysis(ev.data, ev.device);
                 break;
             case DeviceKeys.MAINBOARD:
@@ -79,6 +92,7 @@ public class DeviceManager
             case DeviceKeys.BLOODPOOL:
             case DeviceKeys.TRAP:
             case DeviceKeys.AIRCRAFTTRIGGER:
+            case DeviceKeys.UWB_REF:
                 RefereeProtoAnalysis.ProtocalAnalysis(ev.data, ev.device);
                 break;
         }

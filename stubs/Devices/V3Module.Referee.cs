@@ -3,7 +3,8 @@
 // broadcast query (receiver type 0xFF) it answers for itself and each module it was given; a frame addressed
 // to one of its modules (type, id; id 0xFF: every module of the type) goes to that module, which answers as
 // the sender: device query, upgrade (V3Module.Upgrade.cs, its own CPU id and data), RFID. An RFID module keeps
-// the card last written (0x1605, answered with SetRecode) and answers a read (0x1604) with it.
+// the card last written (0x1605, answered with SetRecode; a refused write keeps the previous card) and answers
+// a read (0x1604) with it.
 using System;
 using System.Collections.Generic;
 using PelsaNo.DataStruct;
@@ -48,11 +49,7 @@ namespace RaltaNia.Devices
         {
             if (Type == (byte)Protocal_MoudleType_e.MOUDLE_TYPE_RFID)
             {
-                Handlers[RFID_Protocal_Command.CMD_RFID_WRITE] = (h, p) =>
-                {
-                    Card = p.AsSpan(0, Math.Min(p.Length, 8)).ToArray();
-                    return new byte[] { SetRecode };
-                };
+                Handlers[RFID_Protocal_Command.CMD_RFID_WRITE] = (h, p) => Keep(() => Card = p.AsSpan(0, Math.Min(p.Length, 8)).ToArray());
                 Handlers[RFID_Protocal_Command.CMD_RFID_READ] = (h, p) => (byte[])Card.Clone();
             }
             if (Type != (byte)Protocal_MoudleType_e.MOUDLE_TYPE_MAINBOARD)

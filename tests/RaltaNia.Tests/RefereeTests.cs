@@ -33,6 +33,7 @@ namespace RaltaNia.Tests
         public void ModulesBehindTheMainboardAreListed()
         {
             var board = Board("COM100");
+            board.AddModule(14, 0).AppVersion = 0x0100000E; //主控板后的UWB模块："uwb_ref"
             var items = new List<ModuleItemObjectEvent>();
             Action<ModuleItemObjectEvent> onItem = e => items.Add(e);
             MainThreadEventCenter.Instance.AddEvent(EventsCode.TellModuleItemObj, onItem);
@@ -51,7 +52,8 @@ namespace RaltaNia.Tests
                     Assert.Equal(m.CpuId, d.deviceId);
                     Assert.Equal(3, d.robot.type);
                 }
-                Assert.Equal(new[] { "RFID", "mainboard", "speedDetect", "strike" }, items.Select(e => e.ModuleName).Distinct().OrderBy(n => n, StringComparer.Ordinal));
+                ProgramFixture.WaitFor(() => items.Select(e => e.ModuleName).Distinct().Count() == all.Count);
+                Assert.Equal(new[] { "RFID", "mainboard", "speedDetect", "strike", "uwb_ref" }, items.Select(e => e.ModuleName).Distinct().OrderBy(n => n, StringComparer.Ordinal));
 
                 // after an update the page asks for one module again: its entry is replaced
                 board.Modules[2].AppVersion = 0x01000104;

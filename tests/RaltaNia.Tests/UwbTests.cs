@@ -35,6 +35,15 @@ namespace RaltaNia.Tests
             ProgramFixture.Await(() => Data.anchTime, () => Dev.GetUWBAnchPos(3));
             Assert.Equal(300, Data.anchX);
 
+            //参数页打开时连续查询六个基站：每次分发只交一个回复，界面逐个读到
+            var seen = new System.Collections.Generic.List<int>();
+            DateTime stamp = Data.anchTime;
+            for (int i = 0; i < 6; i++)
+                Dev.GetUWBAnchPos((byte)i);
+            System.Threading.Thread.Sleep(500);
+            ProgramFixture.WaitFor(() => { if (Data.anchTime != stamp) { stamp = Data.anchTime; seen.Add(Data.anchId); } return seen.Count == 6; });
+            Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, seen);
+
             //位置推送：距离由基站坐标算出；标定后偏航角清零；关闭后不再推送
             uwb.UwbX = 300;
             uwb.UwbY = 100;

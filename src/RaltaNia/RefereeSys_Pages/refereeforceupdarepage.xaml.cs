@@ -39,6 +39,12 @@ namespace RaltaNia.RefereeSys_Pages
         void Init()
         {
             InitCombModuleTypeBox();
+            //机器人类型：下拉框序号即类型，有名称的显示名称；机器人ID：显示的数字即ID
+            for (int i = 0; i <= 255; i++)
+            {
+                comboBox_RobotType.Items.Add(new ComboBoxItem { Content = Enum.IsDefined(typeof(Robot_Type), i) ? ((Robot_Type)i).ToString() : i.ToString() });
+                comboBox_RobotId.Items.Add(new ComboBoxItem { Content = i.ToString() });
+            }
         }
 
         void InitCombModuleTypeBox()
