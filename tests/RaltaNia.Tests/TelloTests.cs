@@ -140,27 +140,29 @@ namespace RaltaNia.Tests
         }
 
         [Fact]
-        public void ProcesserFlashesImagesThroughEsptool()
+        public void ProcesserFlashesTheShippedImagesThroughEsptool()
         {
             string tool = Path.Combine(AppContext.BaseDirectory, "Tool");
             string flash = Path.Combine(tool, "flash_COM238.bin");
-            byte[] boot = Enumerable.Range(0, 3000).Select(i => (byte)i).ToArray();
-            byte[] app = Enumerable.Range(0, 40000).Select(i => (byte)(i / 7)).ToArray();
-            File.WriteAllBytes(Path.Combine(tool, "tt_boot.bin"), boot);
-            File.WriteAllBytes(Path.Combine(tool, "tt_app.bin"), app);
             try
             {
+                // the Wi-Fi update's steps as TTelloUpdating builds them, on the images shipped beside esptool
                 var processer = new Processer(tool, "esptool.exe");
                 processer.Start(new[] { "--chip esp32 --port COM238 erase_flash",
-                    "--chip esp32 --port COM238 write_flash -z 0x1000 tt_boot.bin",
-                    "--chip esp32 --port COM238 write_flash -z 0x10000  tt_app.bin" });
-                Assert.True(WaitFor(() => processer.Step != ProcesserStep.Running));
+                    "--chip esp32 --port COM238 write_flash -z 0xe000 boot_app0.bin",
+                    "--chip esp32 --port COM238 write_flash -z 0x1000 bootloader_dio_40m.bin",
+                    "--chip esp32 --port COM238 write_flash -z 0x8000  ra_upgrade.partitions.bin",
+                    "--chip esp32 --port COM238 write_flash -z 0x10000 ra_upgrade.bin" });
+                var seen = new System.Collections.Generic.List<float>();
+                Assert.True(WaitFor(() => { seen.Add(processer.Progress); return processer.Step != ProcesserStep.Running; }));
                 Assert.Equal(ProcesserStep.Finish, processer.Step);
+                Assert.Contains(seen, p => p > 0 && p < 100 && p % 20 != 0); //取自 "(99 %)"，不是某一步的结束
                 Assert.Equal(100, processer.Progress);
                 Assert.Equal(100, DataManager.Instance.ProgressValue);
                 byte[] chip = File.ReadAllBytes(flash);
+                byte[] boot = File.ReadAllBytes(Path.Combine(tool, "bootloader_dio_40m.bin"));
                 Assert.Equal(boot, chip.Skip(0x1000).Take(boot.Length));
-                Assert.Equal(app, chip.Skip(0x10000));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(tool, "ra_upgrade.bin")), chip.Skip(0x10000));
 
                 // a missing image fails that run; the runs after it do not start
                 processer = new Processer(tool, "esptool.exe");
@@ -172,8 +174,7 @@ namespace RaltaNia.Tests
             }
             finally
             {
-                foreach (string f in new[] { flash, Path.Combine(tool, "tt_boot.bin"), Path.Combine(tool, "tt_app.bin") })
-                    File.Delete(f);
+                File.Delete(flash);
             }
         }
 
