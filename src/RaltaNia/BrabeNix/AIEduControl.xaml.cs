@@ -33,9 +33,16 @@ namespace RaltaNia.BrabeNix
         {
             VerionChecker.Instance.Stop();
 
-            ((AIEduLoadModelPage)frame.Content).CloseUpdater();
+            ClosePage();
 
             MainThreadEventCenter.Instance.PostEvent(new BackToHomeEvent());
+        }
+
+        //退出当前页面：AI 或 Hub
+        private void ClosePage()
+        {
+            (frame.Content as AIEduLoadModelPage)?.Close();
+            (frame.Content as HubUpgrade)?.Close();
         }
 
         private void LoadFrame()
@@ -51,7 +58,7 @@ namespace RaltaNia.BrabeNix
         }
         private void OnAIUpgrade(object sender, RoutedEventArgs e)
         {
-
+            ClosePage();
             try
             {
                 frame.Navigate(new Uri("pack://application:,,,/AIEdu/Visual/AIEduLoadModelPage.xaml"), UriKind.Relative);
@@ -63,7 +70,7 @@ namespace RaltaNia.BrabeNix
         }
         private void OnHubUpgrade(object sender, RoutedEventArgs e)
         {
-
+            ClosePage();
             try
             {
                 frame.Navigate(new Uri("pack://application:,,,/AIEdu/Visual/HubUpgrade.xaml"), UriKind.Relative);

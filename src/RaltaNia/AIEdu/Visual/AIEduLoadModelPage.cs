@@ -352,6 +352,26 @@ namespace RaltaNia.AIEdu.Visual
         //关闭更新
         public void CloseUpdater()
         {
+            updater.Abort();
+            tempPort?.ClosePort();
+        }
+
+        /// <summary>
+        /// 退出或者切换页面都会调用
+        /// </summary>
+        public void Close()
+        {
+            updateTimer.Stop();
+            updateLoopTimer.Stop();
+            updater.RemoveEvent(AIEduProtoDef.ModelInfoRsp, OnModelInfoRsp);
+            updater.RemoveEvent(AIEduProtoDef.TransModelRsp, OnTransModelRsp);
+            updater.RemoveEvent(AIEduProtoDef.TransModelFinshRsp, OnTransModelFinshRsp);
+            updater.RemoveEvent(AIEduProtoDef.FirmwareLoaderRsp, OnFirmwareLoaderRsp);
+            updater.RemoveEvent(AIEduProtoDef.TransFirmwareRsp, OnTransFirmwareRsp);
+            updater.RemoveEvent(AIEduProtoDef.TransFirmwareChunkRsp, OnTransFirmwareChunkRsp);
+            updater.RemoveEvent(AIEduProtoDef.TransFirmwareFinshRsp, OnTransFirmwareFinshRsp);
+            updater.RemoveEvent(AIEduProtoDef.ImagePush, OnImagePush);
+            CloseUpdater();
         }
 
        

@@ -265,6 +265,23 @@ namespace RaltaNia.AIEdu.Visual
         }
         public void CloseUpdater()
         {
+            updater.Abort();
+            tempPort?.ClosePort();
+        }
+        /// <summary>
+        /// 退出或者切换页面都会调用
+        /// </summary>
+        public void Close()
+        {
+            updateTimer.Stop();
+            updateLoopTimer.Stop();
+            updater.RemoveEvent(AIHUBProtoDef.VersionRsp, OnVersionRsp);
+            updater.RemoveEvent(AIHUBProtoDef.PreUpgradeRsp, OnPreUpgradeRsp);
+            updater.RemoveEvent(AIHUBProtoDef.StartUpgradeRsp, OnStartUpgradeRsp);
+            updater.RemoveEvent(AIHUBProtoDef.DataTransRsp, OnDataTransRsp);
+            updater.RemoveEvent(AIHUBProtoDef.FinishUpgradeRsp, OnFinishUpgradeRsp);
+            updater.RemoveEvent(AIHUBProtoDef.RebootRsp, OnRebootRsp);
+            CloseUpdater();
         }
         private void CloseTempPort()
         {
