@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
 using RaltaNia.Devices;
 using Xunit;
 
@@ -38,6 +40,19 @@ namespace RaltaNia.Tests
                 MainThreadEventCenter.Instance.RemoveDelEvent(EventsCode.PackageReceived, onPackage);
                 MainThreadEventCenter.Instance.RemoveDelEvent(EventsCode.TellPortChangedToUI, onChanged);
             }
+        }
+
+        [Fact]
+        public void EachOfferedLanguageHasTheKeysOfEnglish()
+        {
+            string dir = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "RaltaNia.sln")))
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
+            Func<string, string[]> keys = name => XDocument.Load(Path.Combine(dir, "src", "RaltaNia", "lang", name + ".xaml"))
+                .Root.Elements().Select(e => (string)e.Attribute(x + "Key")).ToArray();
+            foreach (string name in "zh en zh_Hant de es ja ko fr it nl pt ru ar id".Split(' '))
+                Assert.Equal(keys("en"), keys(name));
         }
     }
 }
