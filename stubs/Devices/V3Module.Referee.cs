@@ -20,19 +20,10 @@ namespace RaltaNia.Devices
         public byte[] Card = new byte[8];
 
         /// <summary>主控板后的模块，与主控板共用端口</summary>
-        V3Module(V3Module board, byte type, byte id)
+        V3Module(V3Module board, byte type, byte id) : this(type, id)
         {
-            Type = type;
-            Id = id;
             Robot = board.Robot;
             Port = board.Port;
-            new Random(type * 256 + id).NextBytes(CpuId);
-            Handlers[ProtocolCommand.CMD_ID_QUERY_DEVICE_INFO] = (h, p) => Utility.StrcutToBytes(new query_device_info_ack_t
-            {
-                loader_version = LoaderVersion,
-                app_version = AppVersion,
-                deviceId = (byte[])CpuId.Clone(),
-            });
             RegisterUpgrade();
             RegisterReferee();
         }

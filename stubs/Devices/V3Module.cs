@@ -31,7 +31,8 @@ namespace RaltaNia.Devices
         partial void RegisterUwb();
         partial void RegisterReferee();
 
-        public V3Module(string portName, byte type, byte id)
+        /// <summary>类型、ID、CPU ID 与设备查询应答：独立模块与主控板后的模块相同</summary>
+        V3Module(byte type, byte id)
         {
             Type = type;
             Id = id;
@@ -42,6 +43,10 @@ namespace RaltaNia.Devices
                 app_version = AppVersion,
                 deviceId = (byte[])CpuId.Clone(),
             });
+        }
+
+        public V3Module(string portName, byte type, byte id) : this(type, id)
+        {
             RegisterMotor();
             RegisterUpgrade();
             RegisterUwb();
