@@ -164,7 +164,11 @@ public class AIEduSerialPort
 
                 UInt16 proto_cmd = (UInt16)(tailcrc[1] * 256 + tailcrc[0]);
                 Type type=AIEduProtoDef.GetType(proto_cmd);
-                if (type!=null)
+                if (calcrc != BitConverter.ToUInt16(m_cache, header.data_length + DATAHEADER_LEN))
+                {
+                    Shell.LogError("协议0x{0:x2} crc16校验未通过", proto_cmd);
+                }
+                else if (type!=null)
                 {
                     object proto = Utility.BytesToStruct(_protobyte, 0, type);
                     Shell.Log("收到0x{0:x2}协议 type:{1}", proto_cmd, type);
@@ -178,8 +182,8 @@ public class AIEduSerialPort
                     m_updater.PostEvent(ev);
                 }
 
-                Array.Copy(m_cache, onepackagesize, m_cache, 0, m_len - onepackagesize);
-                m_len -= onepackagesize;
+                Array.Copy(m_cache, onepackagesize + DATAHEADER_LEN + 2, m_cache, 0, m_len - onepackagesize - DATAHEADER_LEN - 2);
+                m_len -= onepackagesize + DATAHEADER_LEN + 2;
             }
         }
     }

@@ -117,7 +117,8 @@ public class AIEduUpdater
     public void Abort()
     {
         Clear();
-        m_eventQue.Clear();
+        lock (m_objLock)
+            m_eventQue.Clear();
     }
 
     private void Clear()

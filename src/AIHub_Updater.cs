@@ -114,7 +114,8 @@ public class AIEduHubUpdater
     public void Abort()
     {
         Clear();
-        m_eventQue.Clear();
+        lock (m_objLock)
+            m_eventQue.Clear();
     }
 
     private void Clear()

@@ -101,6 +101,7 @@ public class LanguageManager
         {
             dictionary = System.Windows.Application.LoadComponent(
                   new System.Uri("lang\\en.xaml", System.UriKind.Relative)) as ResourceDictionary;
+            CurLanguage = LanguageEnum.English;
 
             System.Windows.Application.Current.Resources.MergedDictionaries[0] = dictionary;
         }

@@ -85,11 +85,11 @@ public class tello_header
     {
         get
         {
-            return Utility.GetBit8(dataflow, 0, 4);
+            return Utility.GetBit8(dataflow, 0, 3);
         }
         set
         {
-            Utility.SetBit8(ref dataflow, value, 0, 4);
+            Utility.SetBit8(ref dataflow, value, 0, 3);
         }
     }
 

@@ -62,6 +62,7 @@ public class UpdateService : BaseService
             {
                 m_bRetryTimer = false;
                 m_ReqCount = 0;
+                m_dicState[m_curDeviceName] = 0;
 
                 MainThreadEventCenter.Instance.PostEvent(new DeviceUpdateRESEvent((int)OutputMessageType.OMTUpdateDeviceResult, 
                     m_curDeviceName, m_dic[m_curDeviceName].receiverid));
@@ -129,6 +130,9 @@ public class UpdateService : BaseService
     void OnUpdateCancleEvent(UpdateCancleEvent obj)
     {
         bCancelUpdate = true;
+        m_bTimerOpen = m_bRetryTimer = false; //取消后不再重发
+        if (m_curDeviceName != null)
+            m_dicState[m_curDeviceName] = 0;
     }
 
     void OnDeviceUpdate(DeviceUpdateReqEvent obj)
@@ -218,17 +222,18 @@ public class UpdateService : BaseService
                 }
                 if (m_dicState.ContainsKey(strDevName))
                 {
-                    m_dicState[strDevName] = 0;
+                    m_dicState[strDevName] = 1;
                 }
                 else
                 {
-                    m_dicState.Add(strDevName, 0);
+                    m_dicState.Add(strDevName, 1);
                 }
                 m_bTimerOpen = true;
             }
             catch (Exception e)
             {
                 Shell.WriteLine(2, e.Message);
+                MainThreadEventCenter.Instance.PostEvent(new DeviceUpdateAckEvent(ev.ModuleName, 0, (byte)OpsErrorInfos.OEIOpsError, 0));
             }
         }
         else
@@ -246,7 +251,7 @@ public class UpdateService : BaseService
                 update.robot = ev.robot;
                 update.receiverid = ev.ModuleId;
 
-                MD5 md5 = MD5.Create();//实例化一个md5对像
+                using MD5 md5 = MD5.Create();//实例化一个md5对像
                 byte[] md5Bytes = md5.ComputeHash(dataBytes);
 
                 update.md5 = md5Bytes;
@@ -261,11 +266,11 @@ public class UpdateService : BaseService
                 }
                 if (m_dicState.ContainsKey(strDevName))
                 {
-                    m_dicState[strDevName] = 0;
+                    m_dicState[strDevName] = 1;
                 }
                 else
                 {
-                    m_dicState.Add(strDevName, 0);
+                    m_dicState.Add(strDevName, 1);
                 }
 
                 m_bTimerOpen = true;
@@ -274,6 +279,7 @@ public class UpdateService : BaseService
             catch (Exception e)
             {
                 Shell.WriteLine(2, e.Message);
+                MainThreadEventCenter.Instance.PostEvent(new DeviceUpdateAckEvent(ev.ModuleName, 0, (byte)OpsErrorInfos.OEIOpsError, 0));
             }
         }
     }
@@ -324,17 +330,18 @@ public class UpdateService : BaseService
             }
             if (m_dicState.ContainsKey(strDevName))
             {
-                m_dicState[strDevName] = 0;
+                m_dicState[strDevName] = 1;
             }
             else
             {
-                m_dicState.Add(strDevName, 0);
+                m_dicState.Add(strDevName, 1);
             }
             m_bTimerOpen = true;
         }
         catch (Exception e)
         {
             Shell.WriteLine(2, e.Message);
+            MainThreadEventCenter.Instance.PostEvent(new DeviceUpdateAckEvent(ev.ModuleName, 0, (byte)OpsErrorInfos.OEIOpsError, 0));
         }
     }
 

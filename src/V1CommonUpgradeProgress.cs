@@ -151,7 +151,7 @@ class V1CommonUpgradeProgress
 			req.md5 = m_file_md5;//设置MD5
 		else
 		{
-			MD5 md5 = MD5.Create();// 实例化一个md5对像
+			using MD5 md5 = MD5.Create();// 实例化一个md5对像
 		    req.md5 = md5.ComputeHash(m_file_data);
 		}
         

@@ -79,7 +79,7 @@ public class lineGraph
             var one = points.ElementAt<DataPoint>(i);
             if (one.X == x && one.Y == y)
             {
-                line.Points.RemoveAt(i);
+                line.Points.RemoveAt(i--);
             }
         }
 

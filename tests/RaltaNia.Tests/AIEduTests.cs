@@ -133,6 +133,7 @@ namespace RaltaNia.Tests
         public void PushedRowsMakeOne320x240Picture()
         {
             byte[] image = RandomBytes(320 * 240 * 2); // RGB565
+            image.AsSpan(image.Length - 640).Fill(0xA5); // the last row in one colour, 0xA5A5
             Plug("COM247");
             byte[] recv = new byte[153600];
             var rows = new List<int>();
@@ -148,10 +149,13 @@ namespace RaltaNia.Tests
             Assert.True(Pump(() => rows.Count == 240));
             Assert.Equal(Enumerable.Range(0, 240), rows);
             Assert.Equal(image, recv);
+            // each frame leaves the cache whole, its header and tail CRC with it
+            Thread.Sleep(100);
+            Assert.Equal(0, typeof(AIEduSerialPort).GetField("m_len", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(port));
         }
 
         [Fact]
-        public void ParserTakesOnlyFramesWithAGoodHeaderCrc()
+        public void ParserTakesOnlyWholeFramesWithGoodCrcs()
         {
             // The AI Edu frames use CRC-16/CCITT-FALSE (published check 0x29B1), not the referee CRC16.
             Assert.Equal(0x29B1, AIEduCRC16.CRC16(Encoding.ASCII.GetBytes("123456789")));
@@ -159,10 +163,11 @@ namespace RaltaNia.Tests
             var errors = new List<byte>();
             On(AIEduProtoDef.TransModelRsp, e => errors.Add(((aiedu_trans_model_rsp)e.proto).error));
             byte[] Frame(byte error) => updater.Encode(updater.SetHeader(0, 0, 0, 0, 0, 0, 0), new aiedu_trans_model_rsp { error = error }, AIEduProtoDef.TransModelRsp);
-            byte[] bad = Frame(2);
+            byte[] bad = Frame(2), badData = Frame(4);
             bad[4] ^= 0xFF;
+            badData[badData.Length - 3] ^= 0xFF; // the payload, under the tail CRC
 
-            module.Port.Write(new byte[] { 0xA5, 0x00, 0xA5 }.Concat(Frame(1)).Concat(bad).Concat(Frame(3)).ToArray());
+            module.Port.Write(new byte[] { 0xA5, 0x00, 0xA5 }.Concat(Frame(1)).Concat(bad).Concat(badData).Concat(Frame(3)).ToArray());
             Assert.True(Pump(() => errors.Count == 2));
             Thread.Sleep(100);
             updater.Update();

@@ -79,6 +79,12 @@ namespace RaltaNia.Tests
             byte[] enc = Random(700);
             Assert.Equal((byte?)0, Update("motorGM6020", Write("gm.bin.enc", Enc(enc)), gm6020.CpuId, out acks)?.Result);
             Assert.Equal(enc, gm6020.Firmware);
+
+            // a request while an update runs is turned away, and the running one goes on to its end
+            byte[] first = Random(1000);
+            UpdageManager.Instance.UpdateDevice("motorGM6020", Write("gm-first.bin", first), default(robot_property_t), gm6020.CpuId);
+            Assert.Equal((byte?)0, Update("motorGM6020", Write("gm.bin", bin), gm6020.CpuId, out acks)?.Result);
+            Assert.Equal(first, gm6020.Firmware);
             ProgramFixture.Unplug(gm6020, "motorGM6020");
         }
 
@@ -98,6 +104,10 @@ namespace RaltaNia.Tests
             gm6020.CorruptTransfer = false;
             gm6020.MuteFromSeq = 1;
             Assert.Equal((byte?)OutputMessageType.OMTUpdateDeviceResult, Update("motorGM6020", Write("gm-mute.bin", Random(600)), gm6020.CpuId, out acks)?.Result);
+
+            // after a failure the update can be tried again
+            gm6020.MuteFromSeq = -1;
+            Assert.Equal((byte?)0, Update("motorGM6020", Write("gm-mute.bin", Random(600)), gm6020.CpuId, out acks)?.Result);
             ProgramFixture.Unplug(gm6020, "motorGM6020");
         }
 
