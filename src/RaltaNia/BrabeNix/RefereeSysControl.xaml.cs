@@ -36,7 +36,7 @@ namespace RaltaNia.BrabeNix
 
         private void OnLanguageSelected(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            String name = ((ComboBoxItem)((ComboBox)sender).SelectedItem).Name;
+            String name = (((ComboBox)sender).SelectedItem as ComboBoxItem)?.Name ?? (string)((ComboBox)sender).SelectedValue;
             if (!String.IsNullOrEmpty(name))
             {
                 LanguageManager.Instance.LanguageChange(name, this);

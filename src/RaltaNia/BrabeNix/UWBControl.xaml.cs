@@ -83,8 +83,7 @@ namespace RaltaNia.BrabeNix
         private void OnLanguageSelected(object sender, SelectionChangedEventArgs e)
         {
             
-            ComboBoxItem cbItem = (ComboBoxItem)((ComboBox)sender).SelectedItem;
-            String language = cbItem.Name;
+            String language = (((ComboBox)sender).SelectedItem as ComboBoxItem)?.Name ?? (string)((ComboBox)sender).SelectedValue;
 
             if (!String.IsNullOrEmpty(language))
             {

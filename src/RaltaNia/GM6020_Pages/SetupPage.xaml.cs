@@ -269,9 +269,9 @@ namespace RaltaNia.GM6020_Pages
                 m_StandardColle.RemoveAt(0);
                 m_rotationColle.RemoveAt(0);
                 m_rotSpeedColle.RemoveAt(0);
-                m_StandardColle.Add(new DataPoint(m_StandardColle.Count, m_standardVal));
-                m_rotationColle.Add(new DataPoint(m_rotationColle.Count, excData.exchangeParams.dt_rotation));
-                m_rotSpeedColle.Add(new DataPoint(m_rotSpeedColle.Count, excData.exchangeParams.dt_rotspeed));
+                m_StandardColle.Add(new DataPoint(m_StandardColle.Count + 1, m_standardVal));
+                m_rotationColle.Add(new DataPoint(m_rotationColle.Count + 1, excData.exchangeParams.dt_rotation));
+                m_rotSpeedColle.Add(new DataPoint(m_rotSpeedColle.Count + 1, excData.exchangeParams.dt_rotspeed));
 
                 DataPoint dataPoint = new DataPoint();
 

@@ -16,6 +16,7 @@ namespace RaltaNia.GM6020_Pages
         ObservableCollection<ListviewDeviceInfo> m_deviceList = new ObservableCollection<ListviewDeviceInfo>();
         private DataManager m_data;
         private string LatestAppVersion;
+        private bool m_unloaded;
 
         public UpdatePage()
         {
@@ -135,9 +136,16 @@ namespace RaltaNia.GM6020_Pages
         {
             MainThreadEventCenter.Instance.RemoveEvent(104);
             MainThreadEventCenter.Instance.RemoveEvent(111);
+            m_unloaded = true;
         }
         private void OnPageLoaded(object sender, RoutedEventArgs e)
         {
+            if (m_unloaded)//再次加载：重新注册卸载时移除的事件
+            {
+                m_unloaded = false;
+                MainThreadEventCenter.Instance.AddEvent(104, new Action<DeviceUpdateRESEvent>(OnDeviceUpdateRESEvent));
+                MainThreadEventCenter.Instance.AddEvent(111, new Action<ConfigDownloadedEvent>(OnGetFirmwareCfg));
+            }
             if (m_data.BTestFlag)
             {
                 BtnLocalUpdate.Visibility = Visibility.Visible;

@@ -167,6 +167,10 @@ namespace RaltaNia.RefereeSys_Pages
             {
                 res.ToolTip = Validation.GetErrors(res)[0].ErrorContent.ToString();
             }
+            else
+            {
+                res.ToolTip = null;
+            }
 
         }
 

@@ -105,6 +105,7 @@ namespace RaltaNia.UserControls
             this.bBtnUpdateFlag = true;
             if (!File.Exists(this.m_LocalFirmwPath))
             {
+                this.bBtnUpdateFlag = false;
                 this.buttonUpdate.SetResourceReference(Button.ContentProperty, "upgrade");
                 this.TxtInfoShow(InfoLevel.Failed, "Referee_BinDownloadFailed");
             }

@@ -49,6 +49,7 @@ namespace RaltaNia.uwb_Pages
         private double m_ImgWith, m_ImgHeight, m_realHeight = 0, m_realWidth = 0;
         private int UWBID, UWBType;
         private bool BDuringReDraw = false;
+        private bool m_unloaded;
         int[] SliderIndex = { 80, 60, 40, 20, 15, 10, 5,5 };
         private ImageBrush m_CanavsDefaultBkBrush = null;
         BitmapImage[] ArryIcons= new BitmapImage[3];
@@ -76,6 +77,13 @@ namespace RaltaNia.uwb_Pages
 
         private void Onloaded(object sender, RoutedEventArgs e)
         {
+            if (m_unloaded)//再次加载：重新订阅卸载时取消的处理
+            {
+                m_unloaded = false;
+                ComponentDispatcher.ThreadFilterMessage += new ThreadMessageEventHandler(update);
+                m_timer.Tick += OnTick;
+                m_ReDrawTimer.Tick += OnReDrawTick;
+            }
             m_data.LocalCfgEntity.Load();
             if (!String.IsNullOrEmpty(m_data.LocalCfgEntity.Mappath) && File.Exists(m_data.LocalCfgEntity.Mappath))
             {
@@ -105,6 +113,8 @@ namespace RaltaNia.uwb_Pages
             m_timer.Tick -= OnTick;
             m_ReDrawTimer.Tick -= OnReDrawTick;
             ComponentDispatcher.ThreadFilterMessage -= new ThreadMessageEventHandler(update);
+            m_csvFileStrem?.Flush();
+            m_unloaded = true;
         }
         //获取指定基站和标签的坐标
         private void GetBSTPos()
@@ -174,7 +184,7 @@ namespace RaltaNia.uwb_Pages
                     m_LastPoint.X = m_data.modInfoX;
                     m_LastPoint.Y = m_data.modInfoY;
                 }
-                if (m_LastPoint.X != m_data.modInfoX && m_LastPoint.Y != m_data.modInfoY)
+                if (m_LastPoint.X != m_data.modInfoX || m_LastPoint.Y != m_data.modInfoY)
                 {
                     if (m_listLine.Count >= 1000)
                     {
@@ -339,7 +349,7 @@ namespace RaltaNia.uwb_Pages
         }
         private void OnBtnSetUWBPos(object sender, RoutedEventArgs e)
         {
-            if (string.IsNullOrEmpty(txtXPos.Text)|| string.IsNullOrEmpty(txtYPos.Text)|| string.IsNullOrEmpty(txtZPos.Text))
+            if (!int.TryParse(txtXPos.Text, out _) || !int.TryParse(txtYPos.Text, out _) || !int.TryParse(txtZPos.Text, out _))
                return;
             if (Convert.ToInt32(txtXPos.Text) > 32767 || Convert.ToInt32(txtXPos.Text) < -32768)
             {

@@ -47,7 +47,7 @@ namespace RaltaNia.AIEdu.Visual
         int bmprowidx = -1;
 
         Bitmap bmp;
-        byte[] recv_img;
+        byte[] recv_img = new byte[153600];
 
         public AIEduLoadModelPage()
         {
@@ -107,6 +107,7 @@ namespace RaltaNia.AIEdu.Visual
             if(req.row==239)
             {
                 Shell.Log("收到图像传输包 图像序号:{0} 为最后一帧，将图片储存到本地 ", req.row);
+                bmp?.Dispose();
                 bmp = new Bitmap(320, 240, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
                 Rectangle rect = new Rectangle(0, 0, 320, 240);
                 BitmapData bmpData = bmp.LockBits(rect, ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
@@ -121,7 +122,11 @@ namespace RaltaNia.AIEdu.Visual
                     {
                         Directory.CreateDirectory(path);
                     }
-                    catch (Exception) { }
+                    catch (Exception e)
+                    {
+                        Shell.LogError(e.Message);
+                        return;
+                    }
                 }
                 path = path + DateTime.Now.ToString("/yyyy_MM_dd_HH_mm_ss_fff") + ".bmp";
                 bmp.Save(path, ImageFormat.Bmp);
@@ -337,7 +342,7 @@ namespace RaltaNia.AIEdu.Visual
                     }
                     if (has)
                     {
-                        portsList.SelectedItem = curSelectPort;
+                        portsList.SelectedItem = Array.Find(list, p => Utility.GetPortCOM(p) == curSelectPort);
                     }
                 }
             }
@@ -568,7 +573,14 @@ namespace RaltaNia.AIEdu.Visual
         {
             var req = (inloaderrsp)ev.proto;
             Shell.Log("[0x0403] 收到进入loader结果 {0}", req.error);
-            UpgradeReq(m_firmwaresize);
+            if (req.error == 0)
+            {
+                UpgradeReq(m_firmwaresize);
+            }
+            else
+            {
+                Shell.Log("[0x0403]进入Loader模式失败，请重新升级", req.error);
+            }
         }
 
         void OnTransFirmwareRsp(AIEDUEvent ev)

@@ -104,6 +104,11 @@ namespace RaltaNia.AIEdu.Visual
             if (System.IO.File.Exists( ModelNameBox.Text ))
             {
                 upgrade_progress.m_file_data_aienc = System.IO.File.ReadAllBytes( ModelNameBox.Text );
+                if (upgrade_progress.m_file_data_aienc.Length == 0 || upgrade_progress.m_file_data_aienc[0] == 1 && (upgrade_progress.m_file_data_aienc.Length < 1024 || System.BitConverter.ToUInt32(upgrade_progress.m_file_data_aienc, 1) > upgrade_progress.m_file_data_aienc.Length - 1024))
+                {
+                    MsgInfo.Content = "文件不完整！";
+                    return;
+                }
                 upgrade_progress.isEnc = upgrade_progress.m_file_data_aienc[0];
                 if (upgrade_progress.isEnc ==1)
                 {
@@ -249,7 +254,7 @@ namespace RaltaNia.AIEdu.Visual
                     portsList.SelectedIndex = 0;
                 if (isNewPort)
                 {
-                    portsList.SelectedItem = curSelectPort;
+                    portsList.SelectedItem = Array.Find(strPorts, p => Utility.GetPortCOM(p) == curSelectPort);
 
                 }
             }
