@@ -41,14 +41,14 @@ public class C620ProtoAnalysis
             data.bsPwm_UserMaxSpeed = ack.dt_pwm_usermaxspeed;
             data.bsBasicRecode = ack.recode;
             data.BasicCheckTime = DateTime.Now;
-            Shell.WriteLine(3, "收到基本数据查询包，并提交到数据中心");
+            Shell.WriteLine(Shell.INFO, "收到基本数据查询包，并提交到数据中心");
         }
         //基本参数设置回复
         else if (hdr.cmd_Id == ProtocolCommand.CMD_ID_MOTOR_BASIC_SET)
         {
             motor_basicparam_set_ack_t mesg = (motor_basicparam_set_ack_t)Utility.BytesToStruct(package,
                 commandIndexStart, typeof(motor_basicparam_set_ack_t));
-            Shell.WriteLine(3, "电调基本参数设置结果:0x{0:X2}", mesg.recode);
+            Shell.WriteLine(Shell.INFO, "电调基本参数设置结果:0x{0:X2}", mesg.recode);
             MainThreadEventCenter.Instance.PostEvent(new MotorBaseSetAckEvent("base", mesg.recode));
         }
         //高级参数查询回复
@@ -61,14 +61,14 @@ public class C620ProtoAnalysis
             data.adElimit = ack.dt_outecurrent_limit;
             data.adSlimit = ack.dt_outrotate_limit;
             data.AdvanceCheckTime = DateTime.Now;
-            Shell.WriteLine(3, "收到高级数据查询包，并提交到数据中心");
+            Shell.WriteLine(Shell.INFO, "收到高级数据查询包，并提交到数据中心");
         }
         //高级参数设置回复
         else if (hdr.cmd_Id == ProtocolCommand.CMD_ID_MOTOR_ADVANCE_SET)
         {
             motor_crypticparam_set_ack_t mesg = (motor_crypticparam_set_ack_t)Utility.BytesToStruct(package,
                 commandIndexStart, typeof(motor_crypticparam_set_ack_t));
-            Shell.WriteLine(3, "电调高级参数设置结果:0x{0:X2}", mesg.recode);
+            Shell.WriteLine(Shell.INFO, "电调高级参数设置结果:0x{0:X2}", mesg.recode);
             MainThreadEventCenter.Instance.PostEvent(new MotorBaseSetAckEvent("advance", mesg.recode));
         }
         //数据交互回复
@@ -89,7 +89,7 @@ public class C620ProtoAnalysis
             data.edQuepoints.Enqueue(ack.dt_rotationalspeed);
 
             if (0 != ack.recode)
-                Shell.WriteLine(3, "电调周期数据交互失败:0x{0:X2}", ack.recode);
+                Shell.WriteLine(Shell.INFO, "电调周期数据交互失败:0x{0:X2}", ack.recode);
 
             MainThreadEventCenter.Instance.PostEvent(new ExchangeDataPushEvent());
         }

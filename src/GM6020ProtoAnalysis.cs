@@ -55,7 +55,7 @@ public class GM6020ProtoAnalysis
                 robotProperty,
                 package_info.reserved);
             MainThreadEventCenter.Instance.PostEvent(new ModuleItemObjectEvent(pushItem, _deviceName));
-            Shell.WriteLine(3, "device_id:0x {0},AppVersion:{1},Load_version:{2}", Utility.hex2string(package_info.deviceId, 4), Utility.MakeLongVersionStr(package_info.app_version),
+            Shell.WriteLine(Shell.INFO, "device_id:0x {0},AppVersion:{1},Load_version:{2}", Utility.hex2string(package_info.deviceId, 4), Utility.MakeLongVersionStr(package_info.app_version),
                 Utility.MakeLongVersionStr(package_info.loader_version));
 
         }
@@ -66,7 +66,7 @@ public class GM6020ProtoAnalysis
                 (motor_gm6020_parameter_check_ack_t)Utility.BytesToStruct(package,
                 commandIndexStart, typeof(motor_gm6020_parameter_check_ack_t));
             data.m_GM6020Data.basicCheckTStamp = System.DateTime.Now;
-            Shell.WriteLine(3, "收到基本数据查询包，并提交到数据中心");
+            Shell.WriteLine(Shell.INFO, "收到基本数据查询包，并提交到数据中心");
 
         }
         //GM6020基本参数设置回复
@@ -78,12 +78,12 @@ public class GM6020ProtoAnalysis
 
             if (0x00 == mesg.recode)
             {
-                Shell.WriteLine(3, "电调基本参数设置成功");
+                Shell.WriteLine(Shell.INFO, "电调基本参数设置成功");
                 MainThreadEventCenter.Instance.PostEvent(new MotorBaseSetAckEvent("base", mesg.recode));
             }
             else
             {
-                Shell.WriteLine(3, "电调基本参数设置失败:0x{0:X2}", mesg.recode);
+                Shell.WriteLine(Shell.INFO, "电调基本参数设置失败:0x{0:X2}", mesg.recode);
                 MainThreadEventCenter.Instance.PostEvent(new MotorBaseSetAckEvent("base", mesg.recode));
             }
 
@@ -94,7 +94,7 @@ public class GM6020ProtoAnalysis
             data.m_GM6020Data.clParams = (motor_gm6020_cl_check_ack_t)Utility.BytesToStruct(package,
                 commandIndexStart, typeof(motor_gm6020_cl_check_ack_t));
             data.m_GM6020Data.basicCheckTStamp = System.DateTime.Now;
-            Shell.WriteLine(3, "收到电流环查询包，并提交到数据中心");
+            Shell.WriteLine(Shell.INFO, "收到电流环查询包，并提交到数据中心");
 
         }
         //GM6020电流环参数设置回复
@@ -105,12 +105,12 @@ public class GM6020ProtoAnalysis
 
             if (0x00 == mesg.recode)
             {
-                Shell.WriteLine(3, "电调电流环参数设置成功");
+                Shell.WriteLine(Shell.INFO, "电调电流环参数设置成功");
                 MainThreadEventCenter.Instance.PostEvent(new MotorBaseSetAckEvent("cl", mesg.recode));
             }
             else
             {
-                Shell.WriteLine(3, "电调电流环参数设置失败:0x{0:X2}", mesg.recode);
+                Shell.WriteLine(Shell.INFO, "电调电流环参数设置失败:0x{0:X2}", mesg.recode);
                 MainThreadEventCenter.Instance.PostEvent(new MotorBaseSetAckEvent("cl", mesg.recode));
             }
 
@@ -125,7 +125,7 @@ public class GM6020ProtoAnalysis
             data.m_GM6020Data.exchangeTStamp = System.DateTime.Now;
 
             if (0 != data.m_GM6020Data.exchangeParams.recode)
-                Shell.WriteLine(3, "电调周期数据交互失败:0x{0:X2}", data.m_GM6020Data.exchangeParams.recode);
+                Shell.WriteLine(Shell.INFO, "电调周期数据交互失败:0x{0:X2}", data.m_GM6020Data.exchangeParams.recode);
 
             MainThreadEventCenter.Instance.PostEvent(new ExchangeDataPushEvent());
         }

@@ -35,7 +35,7 @@ public class RefereeProtoAnalysis
             ModuleItem pushItem = new ModuleItem(hdr.sender.type, hdr.sender.id, info.loader_version,
                 info.app_version, info.deviceId, hdr.robot, info.reserved);
             MainThreadEventCenter.Instance.PostEvent(new ModuleItemObjectEvent(pushItem, _deviceName));
-            Shell.WriteLine(3, "{0}[{1}] AppVersion:{2},Load_version:{3}", _deviceName, hdr.sender.id,
+            Shell.WriteLine(Shell.INFO, "{0}[{1}] AppVersion:{2},Load_version:{3}", _deviceName, hdr.sender.id,
                 Utility.MakeLongVersionStr(info.app_version), Utility.MakeLongVersionStr(info.loader_version));
         }
         //读卡回复
@@ -49,9 +49,9 @@ public class RefereeProtoAnalysis
         {
             byte recode = package[commandIndexStart];
             if (0x00 == recode)
-                Shell.WriteLine(3, "RFID写卡成功");
+                Shell.WriteLine(Shell.INFO, "RFID写卡成功");
             else
-                Shell.WriteLine(2, "RFID写卡失败:0x{0:X2}", recode);
+                Shell.WriteLine(Shell.ERROR, "RFID写卡失败:0x{0:X2}", recode);
         }
     }
 }

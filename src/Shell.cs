@@ -1,7 +1,7 @@
 using System;
 
 /// <summary>
-/// 日志输出：0 调试，1 提示，2 错误，3 成功
+/// 日志输出：0 调试，1 提示，2 错误，3 信息
 /// </summary>
 public static class Shell
 {
@@ -14,9 +14,9 @@ public static class Shell
     public const int DEBUG = 0;
     public const int NOTE = 1;
     public const int ERROR = 2;
-    public const int SUCCESS = 3;
+    public const int INFO = 3;
 
-    static readonly string[] LevelNames = { "DEBUG", "NOTE", "ERROR", "SUCCESS" };
+    static readonly string[] LevelNames = { "DEBUG", "NOTE", "ERROR", "INFO" };
     static readonly object m_lock = new object();
 
     public static void WriteLine(int level, string fmt, params object[] args)
@@ -35,7 +35,7 @@ public static class Shell
 
     public static void LogError(string fmt, params object[] args) { WriteLine(ERROR, fmt, args); }
 
-    public static void LogSuc(string fmt, params object[] args) { WriteLine(SUCCESS, fmt, args); }
+    public static void LogSuc(string fmt, params object[] args) { WriteLine(INFO, fmt, args); }
 
     public static void LogWarning(string fmt, params object[] args) { WriteLine(NOTE, "warning: " + fmt, args); }
 }

@@ -70,7 +70,7 @@ public class UpdateService : BaseService
             }
            
             OnTimerDataResend();
-            Shell.WriteLine(1, "发生重传[{0}]!", m_ReqCount);
+            Shell.WriteLine(Shell.NOTE, "发生重传[{0}]!", m_ReqCount);
         }
     }
 
@@ -124,7 +124,7 @@ public class UpdateService : BaseService
 
     void OnTest(TestEvent obj)
     {
-        Shell.WriteLine(1, "test in updateService");
+        Shell.WriteLine(Shell.NOTE, "test in updateService");
     }
 
     void OnUpdateCancleEvent(UpdateCancleEvent obj)
@@ -139,7 +139,7 @@ public class UpdateService : BaseService
     {
         if (m_dicState.ContainsKey(obj.ModuleName) && m_dicState[obj.ModuleName] == 1)
         {
-            Shell.WriteLine(2, "升级正在进行中，请等待");
+            Shell.WriteLine(Shell.ERROR, "升级正在进行中，请等待");
             return;
         }
 
@@ -151,12 +151,12 @@ public class UpdateService : BaseService
 
     void OnPortRemove(PortRemoveEvent obj)
     {
-        Shell.WriteLine(3, "remove test");
+        Shell.WriteLine(Shell.INFO, "remove test");
     }
 
     void OnPortArrive(PortArriveEvent obj)
     {
-        Shell.WriteLine(3, "arrive test");
+        Shell.WriteLine(Shell.INFO, "arrive test");
         string Name = obj.DeviceName; //设备名字
         if (m_dicState.ContainsKey(Name))
         {
@@ -196,7 +196,7 @@ public class UpdateService : BaseService
                 byte[] dataBytes = File.ReadAllBytes(ev.bin_path);
                 firmware_file_header filehader = (firmware_file_header)Utility.BytesToStruct(dataBytes, 0, typeof(firmware_file_header));
 
-                Shell.WriteLine(0, "version:{0}", filehader.firmware_version);
+                Shell.WriteLine(Shell.DEBUG, "version:{0}", filehader.firmware_version);
                 UInt32 realDataLength = filehader.raw_data_length;
 
                 int remainPackageLength = dataBytes.Length - Marshal.SizeOf(typeof(firmware_file_header)) - Marshal.SizeOf(typeof(firmware_file_tail));
@@ -232,7 +232,7 @@ public class UpdateService : BaseService
             }
             catch (Exception e)
             {
-                Shell.WriteLine(2, e.Message);
+                Shell.WriteLine(Shell.ERROR, e.Message);
                 MainThreadEventCenter.Instance.PostEvent(new DeviceUpdateAckEvent(ev.ModuleName, 0, (byte)OpsErrorInfos.OEIOpsError, 0));
             }
         }
@@ -278,7 +278,7 @@ public class UpdateService : BaseService
             }
             catch (Exception e)
             {
-                Shell.WriteLine(2, e.Message);
+                Shell.WriteLine(Shell.ERROR, e.Message);
                 MainThreadEventCenter.Instance.PostEvent(new DeviceUpdateAckEvent(ev.ModuleName, 0, (byte)OpsErrorInfos.OEIOpsError, 0));
             }
         }
@@ -303,7 +303,7 @@ public class UpdateService : BaseService
 
             firmware_file_header2 header2 = (firmware_file_header2)Utility.BytesToStruct(dataBytes, 0x00BE, typeof(firmware_file_header2));
 
-            Shell.WriteLine(0, "version:{0}", header2.firmware_version);
+            Shell.WriteLine(Shell.DEBUG, "version:{0}", header2.firmware_version);
             UInt32 realDataLength = header2.raw_data_length;
 
 
@@ -340,7 +340,7 @@ public class UpdateService : BaseService
         }
         catch (Exception e)
         {
-            Shell.WriteLine(2, e.Message);
+            Shell.WriteLine(Shell.ERROR, e.Message);
             MainThreadEventCenter.Instance.PostEvent(new DeviceUpdateAckEvent(ev.ModuleName, 0, (byte)OpsErrorInfos.OEIOpsError, 0));
         }
     }
@@ -352,20 +352,20 @@ public class UpdateService : BaseService
         byte[] btPackage = obj.package;
         string DeviceName = obj.deviceName;
 
-        Shell.WriteLine(1, "hello 收到ACK!");
+        Shell.WriteLine(Shell.NOTE, "hello 收到ACK!");
 
         if (DeviceName != null)
         {
             int headerSize = Marshal.SizeOf(typeof(CommonHeader_V3));
             if (btPackage == null || btPackage.Length < headerSize)
             {
-                Shell.WriteLine(2, "升级应答包长度不正确");
+                Shell.WriteLine(Shell.ERROR, "升级应答包长度不正确");
                 return;
             }
             CommonHeader_V3 header = (CommonHeader_V3)Utility.BytesToStruct(btPackage, 0, typeof(CommonHeader_V3));
             if (header.length > btPackage.Length - headerSize)
             {
-                Shell.WriteLine(2, "升级应答包长度不正确");
+                Shell.WriteLine(Shell.ERROR, "升级应答包长度不正确");
                 return;
             }
 
@@ -386,11 +386,11 @@ public class UpdateService : BaseService
 
                     DeviceUpdateData(DeviceName);
 
-                    Shell.WriteLine(1, string.Format("升级请求回复正常,{0}", DeviceName));
+                    Shell.WriteLine(Shell.NOTE, string.Format("升级请求回复正常,{0}", DeviceName));
                 }
                 else
                 {
-                    Shell.WriteLine(2, "UpdateStartAckError: {0}", ack.ret_code);
+                    Shell.WriteLine(Shell.ERROR, "UpdateStartAckError: {0}", ack.ret_code);
                 }
             }
             if (header.cmd_Id == (ushort)CommandId.CmdUpdateData)
@@ -409,7 +409,7 @@ public class UpdateService : BaseService
                 m_bRetryTimer = false;
                 m_ReqCount = 0;
 
-                Shell.WriteLine(0, "cpu_id = {0}; seq = {1};ret_code: 0x{2:X}", Utility.hex2string(ack.deviceId, 4),
+                Shell.WriteLine(Shell.DEBUG, "cpu_id = {0}; seq = {1};ret_code: 0x{2:X}", Utility.hex2string(ack.deviceId, 4),
                     ack.sequence, ack.ret_code);
 
                 if (ack.ret_code == 0)//数据包ACK正确
@@ -431,7 +431,7 @@ public class UpdateService : BaseService
                     }
                 }
                 else
-                    Shell.WriteLine(2, "UpdateDataAckError: {0}", ack.ret_code);
+                    Shell.WriteLine(Shell.ERROR, "UpdateDataAckError: {0}", ack.ret_code);
 
             }
             if (header.cmd_Id == (ushort)CommandId.CmdUpdateEnd)
@@ -454,12 +454,12 @@ public class UpdateService : BaseService
                 }
                 if (ack.ret_code == 0)
                 {
-                    Shell.WriteLine(3, "升级success");
+                    Shell.WriteLine(Shell.INFO, "升级success");
                     MainThreadEventCenter.Instance.PostEvent(new DeviceUpdateRESEvent(0, DeviceName, header.sender.id));
                 }
                 else
                 {
-                    Shell.WriteLine(2, "UpdateEndAckError: {0}", ack.ret_code);
+                    Shell.WriteLine(Shell.ERROR, "UpdateEndAckError: {0}", ack.ret_code);
 
                     MainThreadEventCenter.Instance.PostEvent(new DeviceUpdateRESEvent(ack.ret_code, DeviceName, header.sender.id));
                 }
@@ -500,7 +500,7 @@ public class UpdateService : BaseService
             }
             else
             {
-                Shell.WriteLine(2, "升级类型字典不正确没有key");
+                Shell.WriteLine(Shell.ERROR, "升级类型字典不正确没有key");
                 return;
             }
         }
@@ -508,7 +508,7 @@ public class UpdateService : BaseService
         byte[] bReq = Utility.StrcutToBytes(upgradeStartRequest);
 
         SendPackage(devicename, (ushort)CommandId.CmdUpdateStart, 0, bReq, bReq.Length, receiver);
-        Shell.WriteLine(3, "升级请求已经发送");
+        Shell.WriteLine(Shell.INFO, "升级请求已经发送");
     }
 
     /**************
@@ -557,7 +557,7 @@ public class UpdateService : BaseService
             }
             else
             {
-                Shell.WriteLine(2, "升级类型字典不正确没有key");
+                Shell.WriteLine(Shell.ERROR, "升级类型字典不正确没有key");
                 return;
             }
         }
@@ -577,7 +577,7 @@ public class UpdateService : BaseService
     * ***********/
     void DeviceUpdateEnd(string devicename)
     {
-        Shell.WriteLine(3, "升级终止请求正在发送");
+        Shell.WriteLine(Shell.INFO, "升级终止请求正在发送");
         m_bRetryTimer = true;
         m_retryLastTime = DateTime.Now;
         BState = (byte)UpdateState.SendUpdateEnd;
@@ -605,7 +605,7 @@ public class UpdateService : BaseService
             }
             else
             {
-                Shell.WriteLine(2, "升级类型字典不正确没有key");
+                Shell.WriteLine(Shell.ERROR, "升级类型字典不正确没有key");
                 return;
             }
         }

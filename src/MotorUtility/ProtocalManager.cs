@@ -42,7 +42,7 @@ namespace MotorUtility
 
             CommonHeader_V3 hdr = new CommonHeader_V3();
             hdr.cmd_Id = cmd_id;
-            hdr.hdr_flag = 0x5a;
+            hdr.hdr_flag = ProtoAttribute.PackageHeaderFlag;
             hdr.length = Convert.ToUInt16(data_len);
             hdr.receiver = receiver;
             hdr.robot.type = 0xFF;
@@ -84,7 +84,7 @@ namespace MotorUtility
 
             CommonHeader_V3 hdr = new CommonHeader_V3();
             hdr.cmd_Id = cmd_id;
-            hdr.hdr_flag = 0x5a;
+            hdr.hdr_flag = ProtoAttribute.PackageHeaderFlag;
             hdr.length = Convert.ToUInt16(data_len);
             hdr.receiver = receiver;
             hdr.robot.type = 0xFF;
@@ -124,7 +124,7 @@ namespace MotorUtility
 
             CommonHeader_V3 hdr = new CommonHeader_V3();
             hdr.cmd_Id = ProtocolCommand.CMD_ID_QUERY_DEVICE_INFO;
-            hdr.hdr_flag = 0x5a;
+            hdr.hdr_flag = ProtoAttribute.PackageHeaderFlag;
             hdr.length = Convert.ToUInt16( 0 );
             hdr.receiver = receiver;
             hdr.robot.type = 0xFF;

@@ -45,7 +45,7 @@ namespace MotorUtility
 
 
 
-        //【2】'#发来固件数据
+        //发来固件数据
         //处理下载后的固件数据
         private void OnGetFirmware(FirmwareDownloadedEvent obj)
         {
@@ -66,7 +66,7 @@ namespace MotorUtility
                     if (!Directory.Exists("firmwares"))
                     {
                         DirectoryInfo directoryInfo = Directory.CreateDirectory("firmwares");
-                        Shell.WriteLine(3,string.Format("Folder {0} has been created", "firmwares"));
+                        Shell.WriteLine(Shell.INFO,string.Format("Folder {0} has been created", "firmwares"));
                     }
                     File.WriteAllBytes(Path.Combine("firmwares", obj.LocalName + ".bin.enc"), obj.FirmwareCache);
                 }
@@ -74,20 +74,20 @@ namespace MotorUtility
 
             catch (Exception e)
             {
-                Shell.WriteLine(2, e.Message + e.StackTrace);
+                Shell.WriteLine(Shell.ERROR, e.Message + e.StackTrace);
             }
          
 
         }
 
-        //【3】'#产品配置文件'#更新
+        //产品配置文件更新
         private void OnGetConfig(ConfigDownloadedEvent obj)
         {
             m_data.FirmwareConfigTable = obj.ProductCfgObj;            
             m_data.FirmwareConfigObjExistTime = DateTime.Now;
         }
 
-        //【4】'#更新固件进度'#更新
+        //更新固件进度更新
         private void OnDeviceUpdateAck(DeviceUpdateAckEvent obj)
         {
             if (obj.recode == 0)//更新成功

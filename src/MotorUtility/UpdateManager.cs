@@ -70,7 +70,7 @@ namespace MotorUtility
 
             if (serverAppVersion != "V1.0.0.33")
             {
-                Shell.WriteLine(1, "当前APP版本:{0},发现新版本:{1}", "V1.0.0.33", serverAppVersion);
+                Shell.WriteLine(Shell.NOTE, "当前APP版本:{0},发现新版本:{1}", "V1.0.0.33", serverAppVersion);
                 m_Process = Process.Start("update.exe");
 
                 uint temp = Utility.MakeLongVersionInt(serverAppVersion);
@@ -123,7 +123,7 @@ namespace MotorUtility
 
             if (CheckUpdateFormLoacal())
             {
-                Shell.WriteLine(1, "开启本地升级进程");
+                Shell.WriteLine(Shell.NOTE, "开启本地升级进程");
                 m_Process = Process.Start("update.exe");
                 PostMessage(1, 0);
                 return;

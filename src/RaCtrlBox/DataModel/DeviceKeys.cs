@@ -57,7 +57,7 @@ namespace RaCtrlBox.DataModel
                 }
 
                 else
-                    Shell.WriteLine(2, "设备主键获取失败!Type = {0}, subType = {1}", type, subType);
+                    Shell.WriteLine(Shell.ERROR, "设备主键获取失败!Type = {0}, subType = {1}", type, subType);
 
             }
             else if(Dic_DeviceTypeToString.ContainsKey(type))
@@ -66,7 +66,7 @@ namespace RaCtrlBox.DataModel
             }
             else
             {
-                Shell.WriteLine(2, "类型主键 {0}未知", type);
+                Shell.WriteLine(Shell.ERROR, "类型主键 {0}未知", type);
             }
             return result;
         }
