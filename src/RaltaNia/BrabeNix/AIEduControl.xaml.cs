@@ -53,7 +53,7 @@ namespace RaltaNia.BrabeNix
             }
             catch (Exception ex)
             {
-                Shell.WriteLine(2, ex.Message);
+                Shell.WriteLine(Shell.ERROR, ex.Message);
             }
         }
         private void OnAIUpgrade(object sender, RoutedEventArgs e)
@@ -65,7 +65,7 @@ namespace RaltaNia.BrabeNix
             }
             catch (Exception ex)
             {
-                Shell.WriteLine(2, ex.Message);
+                Shell.WriteLine(Shell.ERROR, ex.Message);
             }
         }
         private void OnHubUpgrade(object sender, RoutedEventArgs e)
@@ -77,7 +77,7 @@ namespace RaltaNia.BrabeNix
             }
             catch (Exception ex)
             {
-                Shell.WriteLine(2, ex.Message);
+                Shell.WriteLine(Shell.ERROR, ex.Message);
             }
         }
         #endregion

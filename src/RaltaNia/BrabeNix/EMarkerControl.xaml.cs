@@ -31,7 +31,7 @@ namespace RaltaNia.BrabeNix
             }
             catch (Exception ex)
             {
-                Shell.WriteLine(2, ex.Message);
+                Shell.WriteLine(Shell.ERROR, ex.Message);
             }
         }
 
@@ -43,7 +43,7 @@ namespace RaltaNia.BrabeNix
             }
             catch (Exception ex)
             {
-                Shell.WriteLine(2, ex.Message);
+                Shell.WriteLine(Shell.ERROR, ex.Message);
             }
         }
 

@@ -74,7 +74,7 @@ namespace RaltaNia.BrabeNix
             }
             catch (Exception ex)
             {
-                Shell.WriteLine(2, ex.Message);
+                Shell.WriteLine(Shell.ERROR, ex.Message);
             }
         }
         private void OnBtnSetDeviceParam(object sender, RoutedEventArgs e)
@@ -85,7 +85,7 @@ namespace RaltaNia.BrabeNix
             }
             catch (Exception ex)
             {
-                Shell.WriteLine(2, ex.Message);
+                Shell.WriteLine(Shell.ERROR, ex.Message);
             }
         }
 
@@ -97,7 +97,7 @@ namespace RaltaNia.BrabeNix
             }
             catch (Exception ex)
             {
-                Shell.WriteLine(2, ex.Message);
+                Shell.WriteLine(Shell.ERROR, ex.Message);
             }
         }
 

@@ -54,7 +54,7 @@ namespace RaltaNia.BrabeNix
             }
             catch (Exception ex)
             {
-                Shell.WriteLine(2, ex.Message);
+                Shell.WriteLine(Shell.ERROR, ex.Message);
             }
         }
         private void OnBtnBack(object sender, MouseButtonEventArgs e)

@@ -38,7 +38,7 @@ namespace RaltaNia.BrabeNix
                 }
             }
             ComponentDispatcher.ThreadFilterMessage += new ThreadMessageEventHandler(update);
-            Shell.WriteLine(1, "Init,ProgressValue:{0},m_data:{1}",ProgressValue,m_data.ProgressValue);
+            Shell.WriteLine(Shell.NOTE, "Init,ProgressValue:{0},m_data:{1}",ProgressValue,m_data.ProgressValue);
         }
 
         private void update(ref MSG msg, ref bool handled)
@@ -53,7 +53,7 @@ namespace RaltaNia.BrabeNix
             }
             if(ProgressValue == 100)
             {
-                Shell.WriteLine(1,"close pop window,ProgressValue:{0},m_data:{1}", ProgressValue, m_data.ProgressValue);
+                Shell.WriteLine(Shell.NOTE,"close pop window,ProgressValue:{0},m_data:{1}", ProgressValue, m_data.ProgressValue);
                 m_data.ProgressValue = 0;
                 OnBtnClose(null,null);
             }

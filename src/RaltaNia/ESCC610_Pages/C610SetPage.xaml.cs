@@ -26,7 +26,7 @@ namespace RaltaNia.ESCC610_Pages
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
             ComponentDispatcher.ThreadFilterMessage -= new ThreadMessageEventHandler(update);
-            MainThreadEventCenter.Instance.RemoveEvent(133);
+            MainThreadEventCenter.Instance.RemoveEvent(EventsCode.MotorBaseSetAck);
         }
 
 
@@ -61,7 +61,7 @@ namespace RaltaNia.ESCC610_Pages
         private void OnPageLoaded(object sender, RoutedEventArgs e)
         {
             ComponentDispatcher.ThreadFilterMessage += new ThreadMessageEventHandler(update);
-            MainThreadEventCenter.Instance.AddEvent(133, new Action<MotorBaseSetAckEvent>(OnMotorBaseSetAckEvent));
+            MainThreadEventCenter.Instance.AddEvent(EventsCode.MotorBaseSetAck, new Action<MotorBaseSetAckEvent>(OnMotorBaseSetAckEvent));
             ArryIcons[0] = new BitmapImage(new Uri(@"pack://application:,,,/images/ico-error-4.png", UriKind.RelativeOrAbsolute));
             ArryIcons[1] = new BitmapImage(new Uri("pack://application:,,,/images/ico-success-4.png", UriKind.RelativeOrAbsolute));
             ArryIcons[2] = new BitmapImage(new Uri(@"pack://application:,,,/images/ico-alert-green.png", UriKind.RelativeOrAbsolute));

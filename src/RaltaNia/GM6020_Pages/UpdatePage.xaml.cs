@@ -23,8 +23,8 @@ namespace RaltaNia.GM6020_Pages
             m_data = DataManager.Instance;
             InitializeComponent();
             IistViewUpdateInfo.ItemsSource = m_deviceList;
-            MainThreadEventCenter.Instance.AddEvent(104, new Action<DeviceUpdateRESEvent>(OnDeviceUpdateRESEvent));
-            MainThreadEventCenter.Instance.AddEvent(111, new Action<ConfigDownloadedEvent>(OnGetFirmwareCfg));
+            MainThreadEventCenter.Instance.AddEvent(EventsCode.DeviceUpdateRES, new Action<DeviceUpdateRESEvent>(OnDeviceUpdateRESEvent));
+            MainThreadEventCenter.Instance.AddEvent(EventsCode.ReqConfigDownloaded, new Action<ConfigDownloadedEvent>(OnGetFirmwareCfg));
             UpdageManager.Instance.GetProductConfig("motorGM6020", "0.0.0.0");
             this.Cursor = System.Windows.Input.Cursors.Wait;
             
@@ -112,9 +112,9 @@ namespace RaltaNia.GM6020_Pages
             UpdageManager.Instance.UpdateDevice("motorGM6020", file, m_data.Commom_Robot, m_data.ProductInfo.CpuID,sub);
             RaltaNia.BrabeNix.UpdatePopWindow popMsgBox = new RaltaNia.BrabeNix.UpdatePopWindow(false);
             popMsgBox.Version = "0.0.0.0";
-            Shell.WriteLine(1, "open pop window");
+            Shell.WriteLine(Shell.NOTE, "open pop window");
             popMsgBox.ShowDialog();
-            Shell.WriteLine(1, "ok");
+            Shell.WriteLine(Shell.NOTE, "ok");
         }
         private void OnUpdateFromService(object sender, RoutedEventArgs e)
         {
@@ -123,19 +123,19 @@ namespace RaltaNia.GM6020_Pages
                 MessageBox.Show("正在后台下载固件,请稍后重试");
                 return;
             }
-            Shell.WriteLine(3, "select update version is :{0}", LatestAppVersion);
+            Shell.WriteLine(Shell.INFO, "select update version is :{0}", LatestAppVersion);
             m_data.ProgressValue = 0;
             UpdageManager.Instance.UpdateDevice("motorGM6020", "firmware.bin.enc", m_data.Commom_Robot, null,0);
             RaltaNia.BrabeNix.UpdatePopWindow popMsgBox = new RaltaNia.BrabeNix.UpdatePopWindow(false);
             popMsgBox.Version = LatestAppVersion;
-            Shell.WriteLine(1, "open pop window");
+            Shell.WriteLine(Shell.NOTE, "open pop window");
             popMsgBox.ShowDialog();
-            Shell.WriteLine(1, "ok");
+            Shell.WriteLine(Shell.NOTE, "ok");
         }
         private void OnUnLoaded(object sender, RoutedEventArgs e)
         {
-            MainThreadEventCenter.Instance.RemoveEvent(104);
-            MainThreadEventCenter.Instance.RemoveEvent(111);
+            MainThreadEventCenter.Instance.RemoveEvent(EventsCode.DeviceUpdateRES);
+            MainThreadEventCenter.Instance.RemoveEvent(EventsCode.ReqConfigDownloaded);
             m_unloaded = true;
         }
         private void OnPageLoaded(object sender, RoutedEventArgs e)
@@ -143,8 +143,8 @@ namespace RaltaNia.GM6020_Pages
             if (m_unloaded)//再次加载：重新注册卸载时移除的事件
             {
                 m_unloaded = false;
-                MainThreadEventCenter.Instance.AddEvent(104, new Action<DeviceUpdateRESEvent>(OnDeviceUpdateRESEvent));
-                MainThreadEventCenter.Instance.AddEvent(111, new Action<ConfigDownloadedEvent>(OnGetFirmwareCfg));
+                MainThreadEventCenter.Instance.AddEvent(EventsCode.DeviceUpdateRES, new Action<DeviceUpdateRESEvent>(OnDeviceUpdateRESEvent));
+                MainThreadEventCenter.Instance.AddEvent(EventsCode.ReqConfigDownloaded, new Action<ConfigDownloadedEvent>(OnGetFirmwareCfg));
             }
             if (m_data.BTestFlag)
             {

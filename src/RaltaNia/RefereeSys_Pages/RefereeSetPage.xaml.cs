@@ -28,11 +28,11 @@ namespace RaltaNia.RefereeSys_Pages
         }
         private void OnUnLoaded(object sender, RoutedEventArgs e)
         {
-            MainThreadEventCenter.Instance.RemoveEvent(514);
+            MainThreadEventCenter.Instance.RemoveEvent(EventsCode.RfidRead);
         }
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            MainThreadEventCenter.Instance.AddEvent(514, new Action<RFIDReadInfoEvent>(OnRFIDReadEvent));
+            MainThreadEventCenter.Instance.AddEvent(EventsCode.RfidRead, new Action<RFIDReadInfoEvent>(OnRFIDReadEvent));
             label_Official.Content = "2019官方写版本";
 
         }

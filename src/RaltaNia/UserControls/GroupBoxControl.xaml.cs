@@ -85,7 +85,7 @@ namespace RaltaNia.UserControls
         public void ClickCancleUpdate()
         {
             this.progressUpdate.Visibility = Visibility.Hidden;
-            ServiceManager.Instance.m_svcArr[6].PostEvent<UpdateCancleEvent>(new UpdateCancleEvent());
+            ServiceManager.Instance.m_svcArr[ServiceID.UpdateService].PostEvent<UpdateCancleEvent>(new UpdateCancleEvent());
         }
 
         public void OnBtnUpdate(object sender, RoutedEventArgs e)
@@ -153,8 +153,8 @@ namespace RaltaNia.UserControls
 
         private void ControlLoaded(object sender, RoutedEventArgs e)
         {
-            MainThreadEventCenter.Instance.AddEvent(0x67, new Action<DeviceUpdateAckEvent>(this.OnUpdateDataAckEvent));
-            MainThreadEventCenter.Instance.AddEvent(0x68, new Action<DeviceUpdateRESEvent>(this.OnUpdateEndAckEvent));
+            MainThreadEventCenter.Instance.AddEvent(EventsCode.DeviceUpdateAck, new Action<DeviceUpdateAckEvent>(this.OnUpdateDataAckEvent));
+            MainThreadEventCenter.Instance.AddEvent(EventsCode.DeviceUpdateRES, new Action<DeviceUpdateRESEvent>(this.OnUpdateEndAckEvent));
         }
 
         private void OnUpdateEndAckEvent(DeviceUpdateRESEvent obj)
@@ -223,8 +223,8 @@ namespace RaltaNia.UserControls
 
         private void ControlUnloaded(object sender, RoutedEventArgs e)
         {
-            MainThreadEventCenter.Instance.RemoveDelEvent(0x67, new Action<DeviceUpdateAckEvent>(this.OnUpdateDataAckEvent));
-            MainThreadEventCenter.Instance.RemoveDelEvent(0x68, new Action<DeviceUpdateRESEvent>(this.OnUpdateEndAckEvent));
+            MainThreadEventCenter.Instance.RemoveDelEvent(EventsCode.DeviceUpdateAck, new Action<DeviceUpdateAckEvent>(this.OnUpdateDataAckEvent));
+            MainThreadEventCenter.Instance.RemoveDelEvent(EventsCode.DeviceUpdateRES, new Action<DeviceUpdateRESEvent>(this.OnUpdateEndAckEvent));
         }                      
 
         public void UpdateUIFromBinConfig()

@@ -303,7 +303,7 @@ namespace RaltaNia.Pages
             view.SetBinding(OxyPlot.Wpf.PlotView.ModelProperty, data);
             ExchangeDate_line = ExchangeData_g.getDashedLineSeries(0, 0, 0);//format of line
             #endregion
-            MainThreadEventCenter.Instance.AddEvent(133, new Action<MotorBaseSetAckEvent>(OnMotorBaseSetAckEvent));
+            MainThreadEventCenter.Instance.AddEvent(EventsCode.MotorBaseSetAck, new Action<MotorBaseSetAckEvent>(OnMotorBaseSetAckEvent));
             ArryIcons[0] = new BitmapImage(new Uri("pack://application:,,,/images/ico-error-4.png", UriKind.RelativeOrAbsolute));
             ArryIcons[1] = new BitmapImage(new Uri("pack://application:,,,/images/ico-success-4.png", UriKind.RelativeOrAbsolute));
             ArryIcons[2] = new BitmapImage(new Uri("pack://application:,,,/images/ico-alert-green.png", UriKind.RelativeOrAbsolute));
@@ -334,7 +334,7 @@ namespace RaltaNia.Pages
             Loaded -= OnPageLoaded;
             ComponentDispatcher.ThreadFilterMessage -= update;
             ExchangeData_dispatcherTimer.Tick -= new EventHandler(Timer_Tick);
-            MainThreadEventCenter.Instance.RemoveEvent(133);
+            MainThreadEventCenter.Instance.RemoveEvent(EventsCode.MotorBaseSetAck);
         }
 
         /// <summary>

@@ -238,12 +238,12 @@ namespace RaltaNia.uwb_Pages
                     PosXYZ posxyz = new PosXYZ(m_data.anchId, m_data.anchX, m_data.anchY, 0, m_data.anchZ);
                     ArryBSTPos[m_data.anchId] = posxyz;
                     DrawBSTInMap(m_data.anchId, posxyz);
-                    Shell.WriteLine(1, "获取指定基站[{0}]成功 X:{1} Y:{2} Z:{3}", posxyz.id, posxyz.x, posxyz.y, posxyz.z);
+                    Shell.WriteLine(Shell.NOTE, "获取指定基站[{0}]成功 X:{1} Y:{2} Z:{3}", posxyz.id, posxyz.x, posxyz.y, posxyz.z);
                     SetLableContent(1, IconInAdvancepage, labAdvanceInfo, $"getBs{posxyz.id}Success");
                 }
                 else
                 {
-                    Shell.WriteLine(2, "获取指定基站失败,返回ID：0x{0:X2}", m_data.anchId);
+                    Shell.WriteLine(Shell.ERROR, "获取指定基站失败,返回ID：0x{0:X2}", m_data.anchId);
                     SetLableContent(0, IconInAdvancepage, labAdvanceInfo, "getBsFail");
                 }
                 if (BSTAckCount>=0)
@@ -440,7 +440,7 @@ namespace RaltaNia.uwb_Pages
                     m_csvFileStrem?.Close();
                     m_csvFileStrem = null;
                     btnStore.SetResourceReference(ContentProperty, "startRecording");
-                    Shell.WriteLine(2, ex.StackTrace);
+                    Shell.WriteLine(Shell.ERROR, ex.StackTrace);
                 }
             }
             else
@@ -483,7 +483,7 @@ namespace RaltaNia.uwb_Pages
                 }
                 catch (Exception ex)
                 {
-                    Shell.WriteLine(2, ex.Message + ex.StackTrace);
+                    Shell.WriteLine(Shell.ERROR, ex.Message + ex.StackTrace);
                 }
             }
             else

@@ -14,8 +14,8 @@ namespace RaltaNia.uwb_Pages
             this.m_data = DataManager.Instance;
             this.InitializeComponent();
             this.IistViewUpdateInfo.ItemsSource = this.m_deviceList;
-            MainThreadEventCenter.Instance.AddEvent(0x68, new Action<DeviceUpdateRESEvent>(this.OnDeviceUpdateRESEvent));
-            MainThreadEventCenter.Instance.AddEvent(0x6f, new Action<ConfigDownloadedEvent>(this.OnGetFirmwareCfg));
+            MainThreadEventCenter.Instance.AddEvent(EventsCode.DeviceUpdateRES, new Action<DeviceUpdateRESEvent>(this.OnDeviceUpdateRESEvent));
+            MainThreadEventCenter.Instance.AddEvent(EventsCode.ReqConfigDownloaded, new Action<ConfigDownloadedEvent>(this.OnGetFirmwareCfg));
             UpdageManager.Instance.GetProductConfig(null, null);
         }
         private string LatestAppVersion;
@@ -89,9 +89,9 @@ namespace RaltaNia.uwb_Pages
 
                     UpdatePopWindow window = new UpdatePopWindow(false);
                     window.Version = "0.0.0.0";
-                    Shell.WriteLine(1, "open pop window");
+                    Shell.WriteLine(Shell.NOTE, "open pop window");
                     window.ShowDialog();
-                    Shell.WriteLine(1, "ok");
+                    Shell.WriteLine(Shell.NOTE, "ok");
                     return;
                 }
 
@@ -104,13 +104,13 @@ namespace RaltaNia.uwb_Pages
         {
             if (this.m_data.BytesFirmware != null)
             {
-                Shell.WriteLine(3, "select update version is :{0}", new object[] { this.LatestAppVersion });
+                Shell.WriteLine(Shell.INFO, "select update version is :{0}", new object[] { this.LatestAppVersion });
                 this.m_data.ProgressValue = 0;
                 byte devicetype = (byte)((this.m_data.ProductInfo.SubModuleType << 5) | this.m_data.ProductInfo.SubModuleID);
                 UpdageManager.Instance.UpdateDevice("uwb", "firmware.bin.enc", this.m_data.Commom_Robot, null, devicetype);
                 UpdatePopWindow window2 = new UpdatePopWindow(false);
                 window2.Version = this.LatestAppVersion;
-                Shell.WriteLine(1, "open pop window");
+                Shell.WriteLine(Shell.NOTE, "open pop window");
                 window2.ShowDialog();
             }
             else
@@ -126,8 +126,8 @@ namespace RaltaNia.uwb_Pages
 
         private void OnUnLoaded(object sender, RoutedEventArgs e)
         {
-            MainThreadEventCenter.Instance.RemoveEvent(0x68);
-            MainThreadEventCenter.Instance.RemoveEvent(0x6f);
+            MainThreadEventCenter.Instance.RemoveEvent(EventsCode.DeviceUpdateRES);
+            MainThreadEventCenter.Instance.RemoveEvent(EventsCode.ReqConfigDownloaded);
         }
 
         private void OnPageLoaded(object sender, RoutedEventArgs e)
