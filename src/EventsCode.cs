@@ -88,11 +88,11 @@ public enum OpsErrorInfos
 /// <summary>
 /// ServiceManager.m_svcArr 下标，同 ServiceID
 /// </summary>
-public static class SerivceIndex
+public enum SerivceIndex
 {
-    public const int SERIAL_PORT = ServiceID.SerialportService;
-    public const int FRIMWARMCONFIG = ServiceID.UpdateService;
-    public const int FTP = ServiceID.NetService;
+    SERIAL_PORT = ServiceID.SerialportService,
+    FRIMWARMCONFIG = ServiceID.UpdateService,
+    FTP = ServiceID.NetService,
 }
 
 public enum ModuleType

@@ -115,9 +115,9 @@ public class UpdateService : BaseService
     {
         base.Init();
         AddEvent((int)InputMessageType.IMTDeviceUpdate, new Action<DeviceUpdateReqEvent>(OnDeviceUpdate));
-        AddEvent((int)EventType.UpdatePackageAck, new Action<UpdatePackageAckEvent>(onDeviceUpdateAck));
-        AddEvent((int)EventType.PortArrive, new Action<PortArriveEvent>(OnPortArrive));
-        AddEvent((int)EventType.PortRemove, new Action<PortRemoveEvent>(OnPortRemove));
+        AddEvent(EventType.UpdatePackageAck, new Action<UpdatePackageAckEvent>(onDeviceUpdateAck));
+        AddEvent(EventType.PortArrive, new Action<PortArriveEvent>(OnPortArrive));
+        AddEvent(EventType.PortRemove, new Action<PortRemoveEvent>(OnPortRemove));
         AddEvent((int)InputMessageType.IMTDeviceUpdateCancle, new Action<UpdateCancleEvent>(OnUpdateCancleEvent));
         AddEvent((int)InputMessageType.IMTTestProtoComm, new Action<TestEvent>(OnTest));
     }
@@ -252,9 +252,7 @@ public class UpdateService : BaseService
                 update.receiverid = ev.ModuleId;
 
                 using MD5 md5 = MD5.Create();//实例化一个md5对像
-                byte[] md5Bytes = md5.ComputeHash(dataBytes);
-
-                update.md5 = md5Bytes;
+                update.md5 = md5.ComputeHash(dataBytes);
 
                 if (m_dic.ContainsKey(strDevName))
                 {
@@ -585,7 +583,7 @@ public class UpdateService : BaseService
         upgrade_end_request_t upgradeEndRequest = default(upgrade_end_request_t);
         UpdateEntity update = m_dic[devicename];
         upgradeEndRequest.deviceId = update.deviceid;
-        upgradeEndRequest.verify_type = 1;
+        upgradeEndRequest.verify_type = ProtocolMicroDef.VERIFY_TYPE_MD5;
         upgradeEndRequest.verify_data = update.md5;
 
         module_property_t receiver = default(module_property_t);
@@ -650,8 +648,7 @@ public class UpdateService : BaseService
         commonHeader.sender.type = (byte)StreamTrans.TransType.TTStreamTrans;
         commonHeader.sender.id = 0;
         commonHeader.seq_num = seq;
-        byte crc8 = CRCCheck.GetCRC8(Utility.StrcutToBytes(commonHeader), Marshal.SizeOf(commonHeader) - 1);
-        commonHeader.crc8 = crc8;
+        commonHeader.crc8 = CRCCheck.GetCRC8(Utility.StrcutToBytes(commonHeader), Marshal.SizeOf(commonHeader) - 1);
         byte[] header_a = Utility.StrcutToBytes(commonHeader);
         header_a.CopyTo(btPackage, 0);
         if (data != null && data_len > 0)

@@ -52,12 +52,11 @@ namespace MotorUtility
                 hdr.robot.type = robot.type;
                 hdr.robot.id = robot.id;
             }
-            hdr.sender.type = 0x80; //PC发送方
+            hdr.sender.type = (byte)StreamTrans.TransType.TTStreamTrans; //PC发送方
             hdr.sender.id = 0;      //PC发送方
             hdr.seq_num = seq;
 
-            byte crc8 = CRCCheck.GetCRC8(Utility.StrcutToBytes(hdr), Marshal.SizeOf(hdr) - 1);
-            hdr.crc8 = crc8;
+            hdr.crc8 = CRCCheck.GetCRC8(Utility.StrcutToBytes(hdr), Marshal.SizeOf(hdr) - 1);
 
             byte[] hdrBytes = Utility.StrcutToBytes(hdr);
             hdrBytes.CopyTo(bytes, 0);
@@ -89,12 +88,11 @@ namespace MotorUtility
             hdr.receiver = receiver;
             hdr.robot.type = 0xFF;
             hdr.robot.id = 0;
-            hdr.sender.type = 0x80; //PC发送方
+            hdr.sender.type = (byte)StreamTrans.TransType.TTStreamTrans; //PC发送方
             hdr.sender.id = 0;      //PC发送方
             hdr.seq_num = seq;
 
-            byte crc8 = CRCCheck.GetCRC8(Utility.StrcutToBytes(hdr), Marshal.SizeOf(hdr) - 1);
-            hdr.crc8 = crc8;
+            hdr.crc8 = CRCCheck.GetCRC8(Utility.StrcutToBytes(hdr), Marshal.SizeOf(hdr) - 1);
 
             byte[] hdrBytes = Utility.StrcutToBytes(hdr);
             hdrBytes.CopyTo(bytes, 0);
@@ -125,17 +123,16 @@ namespace MotorUtility
             CommonHeader_V3 hdr = new CommonHeader_V3();
             hdr.cmd_Id = ProtocolCommand.CMD_ID_QUERY_DEVICE_INFO;
             hdr.hdr_flag = ProtoAttribute.PackageHeaderFlag;
-            hdr.length = Convert.ToUInt16( 0 );
+            hdr.length = 0;
             hdr.receiver = receiver;
             hdr.robot.type = 0xFF;
             hdr.robot.id = 0xFF;
-            hdr.sender.type = 0x80; //PC发送方
+            hdr.sender.type = (byte)StreamTrans.TransType.TTStreamTrans; //PC发送方
             hdr.sender.id = 0;      //PC发送方
             hdr.seq_num = 0;
            
 
-            byte crc8 = CRCCheck.GetCRC8(Utility.StrcutToBytes(hdr), Marshal.SizeOf(hdr) - 1);
-            hdr.crc8 = crc8;
+            hdr.crc8 = CRCCheck.GetCRC8(Utility.StrcutToBytes(hdr), Marshal.SizeOf(hdr) - 1);
 
             byte[] hdrBytes = Utility.StrcutToBytes(hdr);
             hdrBytes.CopyTo(bytes, 0);

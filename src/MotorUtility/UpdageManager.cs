@@ -65,7 +65,7 @@ namespace MotorUtility
                     //判断固件的现有文件夹中是否存在
                     if (!Directory.Exists("firmwares"))
                     {
-                        DirectoryInfo directoryInfo = Directory.CreateDirectory("firmwares");
+                        Directory.CreateDirectory("firmwares");
                         Shell.WriteLine(Shell.INFO,string.Format("Folder {0} has been created", "firmwares"));
                     }
                     File.WriteAllBytes(Path.Combine("firmwares", obj.LocalName + ".bin.enc"), obj.FirmwareCache);

@@ -73,10 +73,10 @@ namespace MotorUtility
                 Shell.WriteLine(Shell.NOTE, "当前APP版本:{0},发现新版本:{1}", "V1.0.0.33", serverAppVersion);
                 m_Process = Process.Start("update.exe");
 
-                uint temp = Utility.MakeLongVersionInt(serverAppVersion);
+                uint intAppVersion = Utility.MakeLongVersionInt(serverAppVersion);
 
                 if (m_Process != null)
-                    PostMessage(2, (int)temp);
+                    PostMessage(2, (int)intAppVersion);
             }
 
 
