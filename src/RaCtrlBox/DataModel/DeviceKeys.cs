@@ -34,14 +34,14 @@ namespace RaCtrlBox.DataModel
         public static String GetKeyTypeName(byte type, byte id)
         {
             String result = "";
-            if (type == 14)
+            if (type == (byte)Protocal_MoudleType_e.MOUDLE_TYPE_UWB)
             {
                 if (Utility.BitFormOneByte(id, 5, 3) == 0)
                     result = UWB_REF;
                 else
                     result = UWB;
             }
-            else if(type ==9)
+            else if(type ==(byte)Protocal_MoudleType_e.MOUDLE_TYPE_MOTOR)
             {
                 byte subType = Utility.BitFormOneByte(id, 5, 3);
 

@@ -21,7 +21,7 @@ namespace RaCtrlBox.ProtocolInterface
        
         public byte SpeedCrcFeedback
         {
-            get { return  Utility.GetBit8(recode,(byte)4, 4); }
+            get { return  Utility.GetBit8(recode,4, 4); }
             set{
                 byte beginbit = 4;
                 byte length = 4;
