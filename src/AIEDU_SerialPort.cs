@@ -145,7 +145,7 @@ public class AIEduSerialPort
                     RelocateHeader();
                     continue;
                 }
-                int onepackagesize = (int)header.data_length;
+                int onepackagesize = header.data_length;
                 if (onepackagesize < 2 || onepackagesize + DATAHEADER_LEN + 2 > m_cache.Length)
                 {
                     RelocateHeader();
@@ -156,13 +156,13 @@ public class AIEduSerialPort
                     return;
                 }
                 ushort calcrc = AIEduCRC16.GetCRC16(m_cache, 0, header.data_length+ DATAHEADER_LEN);
-                byte[] tailcrc = new byte[2];
+                byte[] cmdBytes = new byte[2];
                 byte[] _protobyte = new byte[onepackagesize-2];
 
-                Array.Copy(m_cache, DATAHEADER_LEN, tailcrc, 0, 2);
+                Array.Copy(m_cache, DATAHEADER_LEN, cmdBytes, 0, 2);
                 Array.Copy(m_cache, DATAHEADER_LEN+2, _protobyte, 0, _protobyte.Length);
 
-                UInt16 proto_cmd = (UInt16)(tailcrc[1] * 256 + tailcrc[0]);
+                UInt16 proto_cmd = (UInt16)(cmdBytes[1] * 256 + cmdBytes[0]);
                 Type type=AIEduProtoDef.GetType(proto_cmd);
                 if (calcrc != BitConverter.ToUInt16(m_cache, header.data_length + DATAHEADER_LEN))
                 {
@@ -362,7 +362,7 @@ public class AIHubSerialPort
                     RelocateHeader();
                     continue;
                 }
-                int onepackagesize = (int)header.sof.v1.Length;
+                int onepackagesize = header.sof.v1.Length;
                 if (onepackagesize < 13 || onepackagesize > m_cache.Length)
                 {
                     RelocateHeader();
@@ -419,10 +419,9 @@ public class AIHubSerialPort
 
     public bool SearchHeader(ref T_V1_HEADER header)
     {
-        if ((UInt32)m_cache[0] != 0x55)
+        if (m_cache[0] != 0x55)
             return false;
-        byte crc8 = AIHubCRCCheck.GetCRC8(m_cache, 0, 3);
-        if (crc8 == m_cache[3])
+        if (AIHubCRCCheck.GetCRC8(m_cache, 0, 3) == m_cache[3])
         {
             header = (T_V1_HEADER)Utility.BytesToStruct(m_cache, 0, typeof(T_V1_HEADER));
             return true;

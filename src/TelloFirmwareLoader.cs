@@ -34,9 +34,9 @@ public class TelloFirmwareLoader
     public string WifiFirmware;
 
     /// <summary>
-    /// 获取产品版本 s 的配置表（空为服务器当前版本）
+    /// 获取产品版本 version 的配置表（空为服务器当前版本）
     /// </summary>
-    public void Start(string s)
+    public void Start(string version)
     {
         Step = TelloLoderStep.Loading;
         Thread thread = new Thread(() =>
@@ -44,7 +44,7 @@ public class TelloFirmwareLoader
             bool ok = false;
             try
             {
-                ok = Load(s);
+                ok = Load(version);
             }
             catch (Exception e)
             {

@@ -154,8 +154,7 @@ public class TelloSerialPort
             else if (m_cache[0] == 0xcc)
             {
                 tello_header header = new tello_header();
-                bool result = SearchHeader(ref header);
-                if (result == false)
+                if (SearchHeader(ref header) == false)
                 {
                     RelocateHeader();
                     continue;
@@ -171,7 +170,7 @@ public class TelloSerialPort
 
                 int packLen = header.Length - nHeadLen - 2;  //包 + 2字节crc16
 
-                ushort crc16 = CRCCheck.GetCRC16(m_cache, header.Length - 2, 0x3692);
+                ushort crc16 = CRCCheck.GetCRC16(m_cache, header.Length - 2, CRCCheckV1.CRC16_INIT);
                 if ((crc16 & 0xff) == m_cache[header.Length - 2] && ((crc16 >> 8) & 0xff) == m_cache[header.Length - 1])
                 {
                     byte[] pack = new byte[packLen];
@@ -205,8 +204,7 @@ public class TelloSerialPort
                 T_V1_HEADER header;
                 header = new T_V1_HEADER();
 
-                bool result = SearchHeaderV1(ref header);
-                if (result == false)
+                if (SearchHeaderV1(ref header) == false)
                 {
                     RelocateHeader();
                     continue;

@@ -334,7 +334,7 @@ public class TelloUpdater
         Utility.StrcutToBytes(header).CopyTo(buffer, 0);
         buffer[3] = CRCCheck.GetCRC8(buffer, 0, 3);
         data?.CopyTo(buffer, headLen);
-        ushort crc16 = CRCCheck.GetCRC16(buffer, length - 2, 0x3692);
+        ushort crc16 = CRCCheck.GetCRC16(buffer, length - 2, CRCCheckV1.CRC16_INIT);
         buffer[length - 2] = (byte)(crc16 & 0xff);
         buffer[length - 1] = (byte)(crc16 >> 8);
         return buffer;
