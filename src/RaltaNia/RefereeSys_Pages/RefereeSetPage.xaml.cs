@@ -161,15 +161,15 @@ namespace RaltaNia.RefereeSys_Pages
         /// <param name="e"></param>
         private void ValidatiomError(object sender, RoutedEventArgs e)
         {
-            TextBox res = sender as TextBox;
+            TextBox textBox = sender as TextBox;
             Shell.WriteLine(eLOG_LEVEL.Error, "ERROR Valivation");
-            if (Validation.GetErrors(res).Count > 0)
+            if (Validation.GetErrors(textBox).Count > 0)
             {
-                res.ToolTip = Validation.GetErrors(res)[0].ErrorContent.ToString();
+                textBox.ToolTip = Validation.GetErrors(textBox)[0].ErrorContent.ToString();
             }
             else
             {
-                res.ToolTip = null;
+                textBox.ToolTip = null;
             }
 
         }
@@ -206,9 +206,9 @@ namespace RaltaNia.RefereeSys_Pages
             BindingExpression addBloodBindingExpression = textBox_AddBloodSpeed.GetBindingExpression(TextBox.TextProperty);
             BindingExpression bloodUpBindingExpression = textBox_BloodUpLevel.GetBindingExpression(TextBox.TextProperty);
             BindingExpression attackNumBindingExpression = textBox_AttackTimes.GetBindingExpression(TextBox.TextProperty);
-            BindingExpression enemyBindingExpression = textBox_DefendPercent.GetBindingExpression(TextBox.TextProperty);
-            BindingExpression energyLvBindingExpression = textBox_Energy.GetBindingExpression(TextBox.TextProperty);
-            BindingExpression energyNumBindingExpression = textBox_EnergyLevel.GetBindingExpression(TextBox.TextProperty);
+            BindingExpression defendBindingExpression = textBox_DefendPercent.GetBindingExpression(TextBox.TextProperty);
+            BindingExpression energyBindingExpression = textBox_Energy.GetBindingExpression(TextBox.TextProperty);
+            BindingExpression energyLevelBindingExpression = textBox_EnergyLevel.GetBindingExpression(TextBox.TextProperty);
             BindingExpression atk_frequeceBindingExpression = textBox_FreqLevel.GetBindingExpression(TextBox.TextProperty);
             BindingExpression spdLvBindingExpression = textBox_ShootSpeedLevel.GetBindingExpression(TextBox.TextProperty);
             cardTypeBindingExpression.UpdateSource();
@@ -219,9 +219,9 @@ namespace RaltaNia.RefereeSys_Pages
             addBloodBindingExpression.UpdateSource();
             bloodUpBindingExpression.UpdateSource();
             attackNumBindingExpression.UpdateSource();
-            enemyBindingExpression.UpdateSource();
-            energyLvBindingExpression.UpdateSource();
-            energyNumBindingExpression.UpdateSource();
+            defendBindingExpression.UpdateSource();
+            energyBindingExpression.UpdateSource();
+            energyLevelBindingExpression.UpdateSource();
             atk_frequeceBindingExpression.UpdateSource();
             spdLvBindingExpression.UpdateSource();
 
@@ -229,10 +229,10 @@ namespace RaltaNia.RefereeSys_Pages
             {
                 if (item.GetType() == typeof(TextBox))
                 {
-                    TextBox var_item = item as TextBox;
-                    if (var_item.IsVisible == true)
+                    TextBox textBox = item as TextBox;
+                    if (textBox.IsVisible == true)
                     {
-                        if (Validation.GetErrors(var_item).Count > 0)
+                        if (Validation.GetErrors(textBox).Count > 0)
                         {
                             Shell.WriteLine(eLOG_LEVEL.Error, "TextBox input has err.");
                             return;
@@ -248,13 +248,11 @@ namespace RaltaNia.RefereeSys_Pages
             robot.type = this.RFIDModuleItem.Robot.type;
             robot.id = this.RFIDModuleItem.Robot.id;
             byte[] res = new byte[8];
-            byte temp;
-            res[0] = (byte)this.m_RFIDProperties.CardTypeProperty;
+            res[0] = this.m_RFIDProperties.CardTypeProperty;
             //官方卡标志位
             res[0] |= (byte)(1 << 5);
 
-            temp = (byte)((byte)(this.m_RFIDProperties.WitchSideProperty) << 6);
-            res[0] |= temp;
+            res[0] |= (byte)(this.m_RFIDProperties.WitchSideProperty << 6);
 
             Array.Copy(Utility.StrcutToBytes(Convert.ToUInt16((this.m_RFIDProperties.DuringTimeProperty & 0x0fff) | (this.m_RFIDProperties.CardIDProperty << 12))), 0, res, 1, 2);
             switch (this.m_RFIDProperties.CardTypeProperty)
@@ -266,8 +264,7 @@ namespace RaltaNia.RefereeSys_Pages
                     break;
 
                 case (int)(RFID_ChangeType_t.RFID_CHANGE_ATK_TIME):
-                    temp = (byte)(this.m_RFIDProperties.AttackTimesProperty * 10);
-                    res[3] = temp;
+                    res[3] = (byte)(this.m_RFIDProperties.AttackTimesProperty * 10);
                     break;
 
                 case (int)(RFID_ChangeType_t.RFID_CHANGE_DEFENCE):
@@ -288,7 +285,7 @@ namespace RaltaNia.RefereeSys_Pages
                     break;
 
                 case (int)(RFID_ChangeType_t.RFID_CHANGE_FUNC):
-                    res[3] = (byte)this.m_RFIDProperties.FuncCardProperty;
+                    res[3] = this.m_RFIDProperties.FuncCardProperty;
                     break;
 
                 default:
@@ -404,18 +401,18 @@ namespace RaltaNia.RefereeSys_Pages
             byte Temp = Utility.BitFormOneByte(Info.cardtype, 0, 5);
             if (this.m_RFIDProperties.CardTypeProperty != Temp)
                 this.m_RFIDProperties.CardTypeProperty = Temp;
-            byte Temp1 = Utility.BitFormOneByte(Info.cardtype, 5, 1);
-            if (Temp1 == 0)
+            byte officialFlag = Utility.BitFormOneByte(Info.cardtype, 5, 1);
+            if (officialFlag == 0)
             {
                 Shell.WriteLine(eLOG_LEVEL.Info, "========== 非官方卡=======");
             }
-            else if (Temp1 == 1)
+            else if (officialFlag == 1)
             {
                 Shell.WriteLine(eLOG_LEVEL.Info, "========== 官方卡 ==========");
             }
             else
             {
-                Shell.WriteLine(eLOG_LEVEL.Error, "官方位Error：{0}", Temp1);
+                Shell.WriteLine(eLOG_LEVEL.Error, "官方位Error：{0}", officialFlag);
             }
             Temp = Utility.BitFormOneByte(Info.cardtype, 6, 2);
             if (this.m_RFIDProperties.WitchSideProperty != Temp)
@@ -430,18 +427,18 @@ namespace RaltaNia.RefereeSys_Pages
             switch (this.m_RFIDProperties.CardTypeProperty)
             {
                 case (int)RFID_ChangeType_t.RFID_CHANGE_ADD_BLOOD:
-                    ushort Temp1_8bit = BitConverter.ToUInt16(Info.property, 0);
-                    if (this.m_RFIDProperties.AddBloodSpeedProperty != Temp1_8bit)
-                        this.m_RFIDProperties.AddBloodSpeedProperty = Temp1_8bit;
-                    Temp1_8bit = BitConverter.ToUInt16(Info.property, 2);
-                    if (this.m_RFIDProperties.AddBloodLevelProperty != Temp1_8bit)
-                        this.m_RFIDProperties.AddBloodLevelProperty = Temp1_8bit;
+                    ushort addBloodValue = BitConverter.ToUInt16(Info.property, 0);
+                    if (this.m_RFIDProperties.AddBloodSpeedProperty != addBloodValue)
+                        this.m_RFIDProperties.AddBloodSpeedProperty = addBloodValue;
+                    addBloodValue = BitConverter.ToUInt16(Info.property, 2);
+                    if (this.m_RFIDProperties.AddBloodLevelProperty != addBloodValue)
+                        this.m_RFIDProperties.AddBloodLevelProperty = addBloodValue;
                     break;
 
                 case (int)RFID_ChangeType_t.RFID_CHANGE_ATK_TIME:
-                    int Temp2_8bit = Info.property[0];
-                    if ((int)(this.m_RFIDProperties.AttackTimesProperty * 10) != Temp2_8bit)
-                        this.m_RFIDProperties.AttackTimesProperty = (float)Temp2_8bit / 10;
+                    int attackTimesValue = Info.property[0];
+                    if ((int)(this.m_RFIDProperties.AttackTimesProperty * 10) != attackTimesValue)
+                        this.m_RFIDProperties.AttackTimesProperty = (float)attackTimesValue / 10;
                     break;
 
                 case (int)RFID_ChangeType_t.RFID_CHANGE_DEFENCE:
@@ -457,15 +454,15 @@ namespace RaltaNia.RefereeSys_Pages
                     break;
 
                 case (int)RFID_ChangeType_t.RFID_CHANGE_SHOOT_SPEED:
-                    ushort Temp5_8bit = BitConverter.ToUInt16(Info.property, 0);
-                    if ((int)(this.m_RFIDProperties.ShootSpeedLevelProperty * 10) != Temp5_8bit)
-                        this.m_RFIDProperties.ShootSpeedLevelProperty = Temp5_8bit / 10f;
+                    ushort shootSpeedValue = BitConverter.ToUInt16(Info.property, 0);
+                    if ((int)(this.m_RFIDProperties.ShootSpeedLevelProperty * 10) != shootSpeedValue)
+                        this.m_RFIDProperties.ShootSpeedLevelProperty = shootSpeedValue / 10f;
                     break;
 
                 case (int)RFID_ChangeType_t.RFID_CHANGE_FREQ:
-                    ushort Temp6_8bit = BitConverter.ToUInt16(Info.property, 0);
-                    if ((int)(this.m_RFIDProperties.ShootFreqLevelProperty * 10) != Temp6_8bit)
-                        this.m_RFIDProperties.ShootFreqLevelProperty = Temp6_8bit / 10f;
+                    ushort shootFreqValue = BitConverter.ToUInt16(Info.property, 0);
+                    if ((int)(this.m_RFIDProperties.ShootFreqLevelProperty * 10) != shootFreqValue)
+                        this.m_RFIDProperties.ShootFreqLevelProperty = shootFreqValue / 10f;
                     break;
 
                 case (int)RFID_ChangeType_t.RFID_CHANGE_FUNC:

@@ -144,16 +144,12 @@ namespace RaltaNia.RefereeSys_Pages
 
         private void OnRobotTypeSelected(object sender, SelectionChangedEventArgs e)
         {
-            int i = comboBox_RobotType.SelectedIndex;
-
-            m_robotType = (byte)i;
+            m_robotType = (byte)comboBox_RobotType.SelectedIndex;
         }
 
         private void OnRobotIdSelected(object sender, SelectionChangedEventArgs e)
         {
-            int i = Convert.ToInt32((this.comboBox_RobotId.SelectedItem as ComboBoxItem).Content.ToString());
-
-            m_robotId = (byte)i;
+            m_robotId = (byte)Convert.ToInt32((this.comboBox_RobotId.SelectedItem as ComboBoxItem).Content.ToString());
         }
 
         void OnUpdateEndAckEvent(DeviceUpdateRESEvent ev)

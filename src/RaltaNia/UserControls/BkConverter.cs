@@ -8,21 +8,21 @@ namespace RaltaNia.UserControls
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            int indexofList = (int)value;
-            SolidColorBrush routing_bg=null;
-            if (indexofList == (int)GroupBoxControl.GroupBoxItem.BackgroudState.Nomal)
+            int bkState = (int)value;
+            SolidColorBrush background=null;
+            if (bkState == (int)GroupBoxControl.GroupBoxItem.BackgroudState.Nomal)
             {
-                routing_bg = null;
+                background = null;
             }
-            else if (indexofList == (int)GroupBoxControl.GroupBoxItem.BackgroudState.PrepareUpdate)
+            else if (bkState == (int)GroupBoxControl.GroupBoxItem.BackgroudState.PrepareUpdate)
             {
-                routing_bg = new SolidColorBrush(Color.FromArgb(200, 0xFF, 0xD7, 0x00));
+                background = new SolidColorBrush(Color.FromArgb(200, 0xFF, 0xD7, 0x00));
             }
-            else if (indexofList == (int)GroupBoxControl.GroupBoxItem.BackgroudState.Updating)
+            else if (bkState == (int)GroupBoxControl.GroupBoxItem.BackgroudState.Updating)
             {
-                routing_bg = Brushes.LightGreen;
+                background = Brushes.LightGreen;
             }
-            return routing_bg;
+            return background;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

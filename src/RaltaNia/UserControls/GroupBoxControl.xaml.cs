@@ -127,8 +127,8 @@ namespace RaltaNia.UserControls
 
         private void OnBtnSet(object sender, RoutedEventArgs e)
         {
-            byte uvType = DeviceKeys.Dic_DeviceKeyToType[this.m_LocalModuleItem.ModuleType];
-            ModuleItem param = new ModuleItem(uvType, this.m_LocalModuleItem.ModuleId, this.m_LocalModuleItem.LoaderVersion, this.m_LocalModuleItem.AppVersion, this.m_LocalModuleItem.DeviceId, this.m_LocalModuleItem.robot, 0);
+            byte moduleType = DeviceKeys.Dic_DeviceKeyToType[this.m_LocalModuleItem.ModuleType];
+            ModuleItem param = new ModuleItem(moduleType, this.m_LocalModuleItem.ModuleId, this.m_LocalModuleItem.LoaderVersion, this.m_LocalModuleItem.AppVersion, this.m_LocalModuleItem.DeviceId, this.m_LocalModuleItem.robot, 0);
             MainThreadEventCenter.Instance.PostEvent<NavigatePageEvent>(new NavigatePageEvent(1, param));
         }
 
@@ -259,33 +259,33 @@ namespace RaltaNia.UserControls
 
         private void MainBorderModuleUpdateUI(ModuleInfo configItm)
         {
-            string m_normarrobotid = "0001";
-            string m_heroid = "5001";
+            string normalRobotId = "0001";
+            string heroId = "5001";
             bool bOK = false;
             if (m_LocalModuleItem.robot.type == 5)
             {
-                if (configItm.ModuleID == m_heroid)
+                if (configItm.ModuleID == heroId)
                 {
                     bOK = true;
                 }
             }
             else if ((m_LocalModuleItem.robot.type >=1 && m_LocalModuleItem.robot.type <=4) || (m_LocalModuleItem.robot.type == 6))
             {
-                if (configItm.ModuleID == m_normarrobotid)
+                if (configItm.ModuleID == normalRobotId)
                 {
                     bOK = true;
                 }
             }
             else if (m_LocalModuleItem.robot.type == 255)
             {
-                if (configItm.ModuleID == m_heroid)
+                if (configItm.ModuleID == heroId)
                 {
                     bOK = true;
                 }
             }
             else
             {
-                if (configItm.ModuleID == m_normarrobotid)
+                if (configItm.ModuleID == normalRobotId)
                 {
                     bOK = true;
                 }
