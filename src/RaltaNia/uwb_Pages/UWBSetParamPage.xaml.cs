@@ -167,9 +167,7 @@ namespace RaltaNia.uwb_Pages
             {
                 m_GetModuleTimeNow = m_data.modTime;
                 int uwbsignal = (m_data.modInfoErrMask >> 14) & 0x03;
-                string singalUri;
-                singalUri = $"pack://application:,,,/images/ic_signal_{uwbsignal}@2x.png";
-                ImgSingal.Source = new BitmapImage(new Uri(singalUri, UriKind.Absolute));
+                ImgSingal.Source = new BitmapImage(new Uri($"pack://application:,,,/images/ic_signal_{uwbsignal}@2x.png", UriKind.Absolute));
                 if (m_data.modInfoX < 0)
                     m_data.modInfoX = 0;
                 else if (m_data.modInfoX > m_realWidth)
@@ -297,11 +295,11 @@ namespace RaltaNia.uwb_Pages
             if (m_CalibAckTimeNow.CompareTo(m_data.SetCalibAckTime) != 0)
             {
                 m_CalibAckTimeNow = m_data.SetCalibAckTime;
-                if (m_data.SetCalibAck == 0)
+                if (m_data.SetCalibAck == (byte)locator_err_e.LOCATOR_ACK_RECEIVED)
                 {//收到校准指令
                     SetLableContent(1, IconInAdvancepage, labAdvanceInfo, "recieveCalibrationAck");
                 }
-                else if(m_data.SetCalibAck == 3)
+                else if(m_data.SetCalibAck == (byte)locator_err_e.LOCATOR_ACK_CALIB_SUCCESS)
                 {//校准成功
                     SetLableContent(1, IconInAdvancepage, labAdvanceInfo, "CalibrationSuccess");
                 }
@@ -460,11 +458,11 @@ namespace RaltaNia.uwb_Pages
                 try
                 {
                     OnBtnClear(null, null);
-                    string[] strArrays = File.ReadAllLines(OFD.FileName);
-                    for (int j = 8; j < strArrays.Length - 1; j++)
+                    string[] lines = File.ReadAllLines(OFD.FileName);
+                    for (int j = 8; j < lines.Length - 1; j++)
                     {
-                        string[] points1 = strArrays[j].Split(new char[] { ',' });
-                        string[] points2 = strArrays[j + 1].Split(new char[] { ',' });
+                        string[] points1 = lines[j].Split(new char[] { ',' });
+                        string[] points2 = lines[j + 1].Split(new char[] { ',' });
                         if (points1.Length >= 2 && points2.Length >= 2)
                         {
                             int p1X = Convert.ToInt32(points1[1]), p1Y = (int)m_realHeight - Convert.ToInt32(points1[2]);
@@ -695,7 +693,7 @@ namespace RaltaNia.uwb_Pages
                     ArryBSTImg[i].Remove(myCanvas);
             }
             m_ImgArrow.Remove(myCanvas);
-            RenderTargetBitmap x = ControlToImage.ImageSave(myCanvas, "canvas.png");
+            RenderTargetBitmap snapshot = ControlToImage.ImageSave(myCanvas, "canvas.png");
 
             for (int i = 0; i < ArryBSTImg.Length; i++)
             {
@@ -704,7 +702,7 @@ namespace RaltaNia.uwb_Pages
             }
             m_ImgArrow.Add(myCanvas);
             OnBtnClear(null, null);
-            myCanvas.Background = new ImageBrush(x);
+            myCanvas.Background = new ImageBrush(snapshot);
         }
         private void SetLableContent(int level,Image img,Label lb, string contents)
         {

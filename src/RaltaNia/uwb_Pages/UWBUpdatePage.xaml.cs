@@ -32,8 +32,8 @@ namespace RaltaNia.uwb_Pages
             else
             {
                 string strVersion = Utility.MakeLongVersionStr(this.m_data.ProductInfo.AppVersion);
-                this.LatestAppVersion = productCfgObj.ListModules[00].ModuleVersion;
-                if (productCfgObj.ListModules[00].ModuleVersion != strVersion)
+                this.LatestAppVersion = productCfgObj.ListModules[0].ModuleVersion;
+                if (productCfgObj.ListModules[0].ModuleVersion != strVersion)
                 {
                     this.m_deviceList.Add(new ListviewDeviceInfo(strVersion, productCfgObj.EnforceTime, "Formal", 1));
                     if (this.m_data.BytesFirmware == null)
@@ -83,9 +83,8 @@ namespace RaltaNia.uwb_Pages
             {
                 if (str.EndsWith(".bin") || str.EndsWith(".enc"))
                 {
-                    string item = str;
                     byte devicetype = (byte)((this.m_data.ProductInfo.SubModuleType << 5) | this.m_data.ProductInfo.SubModuleID);
-                    UpdageManager.Instance.UpdateDevice("uwb", item, this.m_data.Commom_Robot, null, devicetype);
+                    UpdageManager.Instance.UpdateDevice("uwb", str, this.m_data.Commom_Robot, null, devicetype);
 
                     UpdatePopWindow window = new UpdatePopWindow(false);
                     window.Version = "0.0.0.0";
@@ -108,10 +107,10 @@ namespace RaltaNia.uwb_Pages
                 this.m_data.ProgressValue = 0;
                 byte devicetype = (byte)((this.m_data.ProductInfo.SubModuleType << 5) | this.m_data.ProductInfo.SubModuleID);
                 UpdageManager.Instance.UpdateDevice("uwb", "firmware.bin.enc", this.m_data.Commom_Robot, null, devicetype);
-                UpdatePopWindow window2 = new UpdatePopWindow(false);
-                window2.Version = this.LatestAppVersion;
+                UpdatePopWindow window = new UpdatePopWindow(false);
+                window.Version = this.LatestAppVersion;
                 Shell.WriteLine(Shell.NOTE, "open pop window");
-                window2.ShowDialog();
+                window.ShowDialog();
             }
             else
             {
