@@ -377,7 +377,7 @@ namespace RaltaNia.GM6020_Pages
 
             req.dt_id = m_CurBaseParamProperty.Id;
             req.dt_default_operation = 0;
-            req.dt_pwm_model = (byte)((uint)m_CurBaseParamProperty.pwmModule & 0x07);
+            req.dt_pwm_model = (byte)(m_CurBaseParamProperty.pwmModule & 0x07);
             req.dt_middle_pos = m_CurBaseParamProperty.MiddlePos;
             req.dt_poscrc_P = m_CurBaseParamProperty.Poscrc_P;
             req.dt_poscrc_I = m_CurBaseParamProperty.Poscrc_I;
@@ -386,27 +386,27 @@ namespace RaltaNia.GM6020_Pages
             req.dt_rot_usermaxspeed = m_CurBaseParamProperty.MaxRotation;
             if(String.Equals(comboBox_freq.Text,"1KHZ"))
             {
-                m_CurBaseParamProperty.Other &= (byte)(0xef);
-                m_CurBaseParamProperty.Other &= (byte)(0xdf);
-                m_CurBaseParamProperty.Other &= (byte)(0xbf);
-                m_CurBaseParamProperty.Other &= (byte)(0x7f);
+                m_CurBaseParamProperty.Other &= 0xef;
+                m_CurBaseParamProperty.Other &= 0xdf;
+                m_CurBaseParamProperty.Other &= 0xbf;
+                m_CurBaseParamProperty.Other &= 0x7f;
             }
             else if (String.Equals(comboBox_freq.Text, "500HZ"))
             {
-                m_CurBaseParamProperty.Other &= (byte)(0xdf);
-                m_CurBaseParamProperty.Other &= (byte)(0xbf);
-                m_CurBaseParamProperty.Other &= (byte)(0x7f);
+                m_CurBaseParamProperty.Other &= 0xdf;
+                m_CurBaseParamProperty.Other &= 0xbf;
+                m_CurBaseParamProperty.Other &= 0x7f;
             }
             else if (String.Equals(comboBox_freq.Text, "250HZ"))
             {
-                m_CurBaseParamProperty.Other &= (byte)(0xef);
-                m_CurBaseParamProperty.Other &= (byte)(0xbf);
-                m_CurBaseParamProperty.Other &= (byte)(0x7f);
+                m_CurBaseParamProperty.Other &= 0xef;
+                m_CurBaseParamProperty.Other &= 0xbf;
+                m_CurBaseParamProperty.Other &= 0x7f;
             }
             else if (String.Equals(comboBox_freq.Text, "125HZ"))
             {
-                m_CurBaseParamProperty.Other &= (byte)(0xbf);
-                m_CurBaseParamProperty.Other &= (byte)(0x7f);
+                m_CurBaseParamProperty.Other &= 0xbf;
+                m_CurBaseParamProperty.Other &= 0x7f;
             }
             req.setpara = m_CurBaseParamProperty.Other;
             
