@@ -22,8 +22,7 @@ namespace RaltaNia.BrabeNix
             
             OnbtnUpdateDevice(null, null);
 
-            int index = (int)LanguageManager.Instance.CurLanguage;
-            this.combLanguage.SelectedIndex = index;
+            this.combLanguage.SelectedIndex = (int)LanguageManager.Instance.CurLanguage;
 
             loaded = true;
         }
@@ -55,8 +54,7 @@ namespace RaltaNia.BrabeNix
             if (!loaded)
                 return;
 
-            ComboBoxItem cbItem = (ComboBoxItem)((ComboBox)sender).SelectedItem;
-            String language = cbItem.Name;
+            String language = ((ComboBoxItem)((ComboBox)sender).SelectedItem).Name;
 
             if (!String.IsNullOrEmpty(language))
             {

@@ -95,7 +95,7 @@ namespace RaltaNia.AIEdu.Visual
             }
             else
             {
-                bmpidx = (int)req.idx;
+                bmpidx = req.idx;
                 recv_img= new byte[153600];
 
                 for (int i = 0; i < 640; i++)
@@ -207,7 +207,7 @@ namespace RaltaNia.AIEdu.Visual
                 req.m_data = new byte[PACKAGECHUNK];
                 Array.Copy(m_file_data, (m_file_idx - 1) * PACKAGECHUNK, req.m_data, 0, req.pack_size);
             }
-            SendProtoReq(0x0306, req);
+            SendProtoReq(AIEduProtoDef.TransModelReq, req);
             Shell.Log("[0x0306   req] 发送模型的数据包，序列号为{0}/{1}", m_file_idx, m_file_final_idx);
             MsgInfo.Content = $"{m_file_idx}/{m_file_final_idx}  进度：{Convert.ToSingle(m_file_idx * 100) / m_file_final_idx:F2}%";
         }
@@ -224,7 +224,7 @@ namespace RaltaNia.AIEdu.Visual
                 md5string += b.ToString("x2");
             }
             Shell.Log($"[MD5] {md5string}");
-            SendProtoReq(0x0308, req);
+            SendProtoReq(AIEduProtoDef.TransModelFinshReq, req);
             Shell.Log("[0x0308   req] 发送模型传输完成包");
         }
 
@@ -477,7 +477,7 @@ namespace RaltaNia.AIEdu.Visual
             aiedu_model_info_req req = new aiedu_model_info_req();
             req.encrypt = 0;
             req.size =(uint)filesize;
-            SendProtoReq(0x0304, req);
+            SendProtoReq(AIEduProtoDef.ModelInfoReq, req);
             Shell.Log("[0x0304   req] 发送模型信息");
             MsgInfo.Content = "开始发送模型信息";
         }
@@ -564,7 +564,7 @@ namespace RaltaNia.AIEdu.Visual
         {
             inloaderreq req = new inloaderreq();
             req.encrypt = 0; 
-            SendProtoReq(0x0402, req);
+            SendProtoReq(AIEduProtoDef.FirmwareLoaderReq, req);
             Shell.Log("[0x0402   req] 进入Loader模式");
             MsgInfoUpdate.Content = "发送进入Loader模式指令";
         }
@@ -615,7 +615,7 @@ namespace RaltaNia.AIEdu.Visual
                 req.m_data = new byte[PACKAGECHUNK];
                 Array.Copy(m_firmware_data, (m_firmware_idx - 1) * PACKAGECHUNK, req.m_data, 0, req.pack_size);
             }
-            SendProtoReq(0x0406, req);
+            SendProtoReq(AIEduProtoDef.TransFirmwareChunkReq, req);
             Shell.Log("[0x0406   req] 发送固件的数据包，序列号为{0}/{1}", m_firmware_idx, m_firmware_final_idx);
             MsgInfoUpdate.Content = $"{m_firmware_idx}/{m_firmware_final_idx}  进度：{Convert.ToSingle(m_firmware_idx * 100) / m_firmware_final_idx:F2}%";
         }
@@ -653,7 +653,7 @@ namespace RaltaNia.AIEdu.Visual
                 md5string += b.ToString("x2");
             }
             Shell.Log($"[MD5] {md5string}");
-            SendProtoReq(0x0408, req);
+            SendProtoReq(AIEduProtoDef.TransFirmwareFinshReq, req);
             Shell.Log("[0x0408   req] 发送固件传输完成包");
 
         }
@@ -676,7 +676,7 @@ namespace RaltaNia.AIEdu.Visual
             firmwaredatareq req = new firmwaredatareq();
             req.encrypt = 0;
             req.size =(uint)file_len;
-            SendProtoReq(0x0404, req);
+            SendProtoReq(AIEduProtoDef.TransFirmwareReq, req);
             Shell.Log("[0x0404   req] 发送固件信息，请求开始升级");
             MsgInfoUpdate.Content = "发送固件信息，请求开始升级";
         }

@@ -125,8 +125,8 @@ namespace RaltaNia.AIEdu.Visual
 
     			upgrade_progress.m_filesize       = upgrade_progress.m_file_data.Length;
 	    		upgrade_progress.m_file_idx       = 0;
-		    	upgrade_progress.m_file_final_idx = upgrade_progress.m_file_data.Length / 256;
-			    if (upgrade_progress.m_file_data.Length % 256 != 0)
+		    	upgrade_progress.m_file_final_idx = upgrade_progress.m_file_data.Length / V1CommonUpgradeProgress.PACKAGECHUNK;
+			    if (upgrade_progress.m_file_data.Length % V1CommonUpgradeProgress.PACKAGECHUNK != 0)
 			    {
 				    upgrade_progress.m_file_final_idx++;
                 }
@@ -173,8 +173,7 @@ namespace RaltaNia.AIEdu.Visual
                 e.Handled = true;
                 portToggle.IsChecked = false;
 
-                var retype = Application.Current.FindResource("Tello_FAILOPEN");
-                var msg = new MsgBox(retype.ToString(), false)
+                var msg = new MsgBox(Application.Current.FindResource("Tello_FAILOPEN").ToString(), false)
                 {
                     WindowStartupLocation = WindowStartupLocation.CenterOwner,
                     Owner = Window.GetWindow(this)
@@ -235,7 +234,7 @@ namespace RaltaNia.AIEdu.Visual
 
                 Shell.WriteLine("更新串口数据");
                 portsList.Items.Clear();
-                bool isNewPort = false;
+                bool hasSelectedPort = false;
                 for (int i = 0; i < strPorts.Length; i++)
                 {
                     var port = strPorts[i];
@@ -246,13 +245,13 @@ namespace RaltaNia.AIEdu.Visual
 
                     if (curPort == curSelectPort)
                     {
-                        isNewPort = true;
+                        hasSelectedPort = true;
                     }
                 }
 
                 if (portsList.Items.Count >= 1)
                     portsList.SelectedIndex = 0;
-                if (isNewPort)
+                if (hasSelectedPort)
                 {
                     portsList.SelectedItem = Array.Find(strPorts, p => Utility.GetPortCOM(p) == curSelectPort);
 
@@ -332,8 +331,7 @@ namespace RaltaNia.AIEdu.Visual
             ofd.AddExtension = true;
             ofd.DereferenceLinks = true;
 
-            var result = ofd.ShowDialog();
-            if (result == System.Windows.Forms.DialogResult.OK)
+            if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 ModelNameBox.Text = ofd.FileName;
             }
