@@ -170,26 +170,26 @@ namespace RaltaNia.GM6020_Pages
         {
             this.CheckAPPVersion(this.m_data.App_version);
 
-            GM6020Data curM3508Data = m_data.m_GM6020Data;
-            if (curM3508Data.basicCheckTStamp.CompareTo(curBasicParamsTStamp) != 0)
+            GM6020Data curGM6020Data = m_data.m_GM6020Data;
+            if (curGM6020Data.basicCheckTStamp.CompareTo(curBasicParamsTStamp) != 0)
             {
-                curBasicParamsTStamp = curM3508Data.basicCheckTStamp;
-                m_CurBaseParamProperty.Id = curM3508Data.basicParams.dt_id;
-                m_CurBaseParamProperty.Code = curM3508Data.basicParams.dt_code;
-                m_CurBaseParamProperty.PWMModule = Utility.BitFormOneByte(curM3508Data.basicParams.dt_pwm_model, 0, 1);
-                m_CurBaseParamProperty.MaxRPM = Utility.BitFormOneByte(curM3508Data.basicParams.dt_pwm_model, 1, 2);
-                m_CurBaseParamProperty.MiddlePos = curM3508Data.basicParams.dt_middle_pos;
-                m_CurBaseParamProperty.Poscrc_P = curM3508Data.basicParams.dt_poscrc_P;
-                m_CurBaseParamProperty.Poscrc_I = curM3508Data.basicParams.dt_poscrc_I;
-                m_CurBaseParamProperty.Rotcrc_P = curM3508Data.basicParams.dt_rotcrc_P;
-                m_CurBaseParamProperty.Rotcrc_I = curM3508Data.basicParams.dt_rotcrc_I;
-                m_CurBaseParamProperty.MaxRotation = curM3508Data.basicParams.dt_maxrevolution;
-                m_CurBaseParamProperty.Other = curM3508Data.basicParams.recode;
-                m_CurBaseParamProperty.Current_P = curM3508Data.clParams.current_p;
-                m_CurBaseParamProperty.Current_I = curM3508Data.clParams.current_i;
-                m_CurBaseParamProperty.CurrentFlag = curM3508Data.clParams.current_flag;
+                curBasicParamsTStamp = curGM6020Data.basicCheckTStamp;
+                m_CurBaseParamProperty.Id = curGM6020Data.basicParams.dt_id;
+                m_CurBaseParamProperty.Code = curGM6020Data.basicParams.dt_code;
+                m_CurBaseParamProperty.PWMModule = Utility.BitFormOneByte(curGM6020Data.basicParams.dt_pwm_model, 0, 1);
+                m_CurBaseParamProperty.MaxRPM = Utility.BitFormOneByte(curGM6020Data.basicParams.dt_pwm_model, 1, 2);
+                m_CurBaseParamProperty.MiddlePos = curGM6020Data.basicParams.dt_middle_pos;
+                m_CurBaseParamProperty.Poscrc_P = curGM6020Data.basicParams.dt_poscrc_P;
+                m_CurBaseParamProperty.Poscrc_I = curGM6020Data.basicParams.dt_poscrc_I;
+                m_CurBaseParamProperty.Rotcrc_P = curGM6020Data.basicParams.dt_rotcrc_P;
+                m_CurBaseParamProperty.Rotcrc_I = curGM6020Data.basicParams.dt_rotcrc_I;
+                m_CurBaseParamProperty.MaxRotation = curGM6020Data.basicParams.dt_maxrevolution;
+                m_CurBaseParamProperty.Other = curGM6020Data.basicParams.recode;
+                m_CurBaseParamProperty.Current_P = curGM6020Data.clParams.current_p;
+                m_CurBaseParamProperty.Current_I = curGM6020Data.clParams.current_i;
+                m_CurBaseParamProperty.CurrentFlag = curGM6020Data.clParams.current_flag;
 
-                Shell.WriteLine(LogFilter.DTL_LEVEL, "收到的dt_pwm_model = {0}", curM3508Data.basicParams.dt_pwm_model);
+                Shell.WriteLine(LogFilter.DTL_LEVEL, "收到的dt_pwm_model = {0}", curGM6020Data.basicParams.dt_pwm_model);
 
                 // update binding
                 radioButton_zfznsz.GetBindingExpression(RadioButton.IsCheckedProperty).UpdateTarget();
@@ -200,19 +200,19 @@ namespace RaltaNia.GM6020_Pages
                 radioButton_djwdopen.GetBindingExpression(RadioButton.IsCheckedProperty).UpdateTarget();
                 radioButton_eepromopen.GetBindingExpression(RadioButton.IsCheckedProperty).UpdateTarget();
                 radioButton_eepromclsoe.GetBindingExpression(RadioButton.IsCheckedProperty).UpdateTarget();
-                if(curM3508Data.basicParams.SpeedCrcFeedback == 0)
+                if(curGM6020Data.basicParams.SpeedCrcFeedback == 0)
                 {
                     comboBox_freq.SelectedIndex = 0;
                 }
-                if(curM3508Data.basicParams.SpeedCrcFeedback == 1)
+                if(curGM6020Data.basicParams.SpeedCrcFeedback == 1)
                 {
                     comboBox_freq.SelectedIndex = 1;
                 }
-                if (curM3508Data.basicParams.SpeedCrcFeedback == 2)
+                if (curGM6020Data.basicParams.SpeedCrcFeedback == 2)
                 {
                     comboBox_freq.SelectedIndex = 2;
                 }
-                if (curM3508Data.basicParams.SpeedCrcFeedback == 3)
+                if (curGM6020Data.basicParams.SpeedCrcFeedback == 3)
                 {
                     comboBox_freq.SelectedIndex = 3;
                 }
