@@ -38,7 +38,7 @@ namespace RaltaNia.ESCC610_Pages
         }
         private void OnPageLoaded(object sender, RoutedEventArgs e)
         {
-            deviceIistView.ItemsSource = ListInfo;
+            deviceListView.ItemsSource = ListInfo;
             ComponentDispatcher.ThreadFilterMessage += new ThreadMessageEventHandler(update);
         }
 

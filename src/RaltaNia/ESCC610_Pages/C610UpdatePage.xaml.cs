@@ -23,7 +23,7 @@ namespace RaltaNia.ESCC610_Pages
         public C610UpdatePage()
         {
             InitializeComponent();
-            IistViewUpdateInfo.ItemsSource = m_deviceList;
+            ListViewUpdateInfo.ItemsSource = m_deviceList;
             MainThreadEventCenter.Instance.AddEvent(EventsCode.DeviceUpdateRES, new Action<DeviceUpdateRESEvent>(OnDeviceUpdateRESEvent));
             MainThreadEventCenter.Instance.AddEvent(EventsCode.ReqConfigDownloaded, new Action<ConfigDownloadedEvent>(OnGetFirmwareCfg));
         }

@@ -48,7 +48,7 @@ namespace RaltaNia.GM6020_Pages
         }
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            this.deviceIistView.ItemsSource = this.ListInfo;
+            this.deviceListView.ItemsSource = this.ListInfo;
             ComponentDispatcher.ThreadFilterMessage += new ThreadMessageEventHandler(update);
         }
         private void OnUnloaded(object sender, RoutedEventArgs e)

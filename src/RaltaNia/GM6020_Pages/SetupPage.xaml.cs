@@ -99,7 +99,7 @@ namespace RaltaNia.GM6020_Pages
 
         private void OnPageLoaded(object sender, RoutedEventArgs e)
         {
-            this.deviceIistView.ItemsSource = this.m_deviceInfoList;
+            this.deviceListView.ItemsSource = this.m_deviceInfoList;
             bool bTest = m_data.BTestFlag;
             this.InitLineGraph();
 
@@ -133,8 +133,8 @@ namespace RaltaNia.GM6020_Pages
                 m_deviceInfoList.Clear();
             }
             m_deviceInfoList.Add(dataExc);
-            deviceIistView.SelectedIndex = deviceIistView.Items.Count - 1;
-            deviceIistView.ScrollIntoView(deviceIistView.SelectedItem);
+            deviceListView.SelectedIndex = deviceListView.Items.Count - 1;
+            deviceListView.ScrollIntoView(deviceListView.SelectedItem);
             DrowLineGraph();
         }
 

@@ -22,7 +22,7 @@ namespace RaltaNia.GM6020_Pages
         {
             m_data = DataManager.Instance;
             InitializeComponent();
-            IistViewUpdateInfo.ItemsSource = m_deviceList;
+            ListViewUpdateInfo.ItemsSource = m_deviceList;
             MainThreadEventCenter.Instance.AddEvent(EventsCode.DeviceUpdateRES, new Action<DeviceUpdateRESEvent>(OnDeviceUpdateRESEvent));
             MainThreadEventCenter.Instance.AddEvent(EventsCode.ReqConfigDownloaded, new Action<ConfigDownloadedEvent>(OnGetFirmwareCfg));
             UpdageManager.Instance.GetProductConfig("motorGM6020", "0.0.0.0");

@@ -34,7 +34,7 @@ namespace RaltaNia.Pages
         }
         private void OnPageLoaded(object sender, RoutedEventArgs e)
         {
-            deviceIistView.ItemsSource = ListInfo;
+            deviceListView.ItemsSource = ListInfo;
             ComponentDispatcher.ThreadFilterMessage += new ThreadMessageEventHandler(update);
         }
         private void OnbtnCheck(object sender, RoutedEventArgs e)

@@ -271,8 +271,8 @@ namespace RaltaNia.Pages
                     m_data.edSpeed.ToString(), m_data.edEcurrent.ToString(), m_data.edDeviceid.ToString(),
                     m_data.edDtTemp.ToString(), m_data.edMotorTemp.ToString(), m_data.edRecode.ToString());
                 m_deviceInfoList.Add(info);
-                deviceIistView.SelectedIndex = deviceIistView.Items.Count - 1;
-                deviceIistView.ScrollIntoView(deviceIistView.SelectedItem);
+                deviceListView.SelectedIndex = deviceListView.Items.Count - 1;
+                deviceListView.ScrollIntoView(deviceListView.SelectedItem);
             }
         }
 
@@ -283,7 +283,7 @@ namespace RaltaNia.Pages
         /// <param name="e"></param>
         private void OnPageLoaded(object sender, RoutedEventArgs e)
         {
-            deviceIistView.ItemsSource = m_deviceInfoList;
+            deviceListView.ItemsSource = m_deviceInfoList;
             if (m_data.BTestFlag == true)
             {
                 label2_eeprom.Visibility = Visibility.Visible;

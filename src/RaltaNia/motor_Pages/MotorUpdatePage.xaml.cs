@@ -23,7 +23,7 @@ namespace RaltaNia.Pages
         {
             m_data = DataManager.Instance;
             InitializeComponent();
-            this.IistViewUpdateInfo.ItemsSource = m_deviceList;
+            this.ListViewUpdateInfo.ItemsSource = m_deviceList;
             MainThreadEventCenter.Instance.AddEvent(EventType.DeviceUpdateRESEvent, new Action<DeviceUpdateRESEvent>(this.OnDeviceUpdateRESEvent));
             MainThreadEventCenter.Instance.AddEvent(EventType.ConfigDownloadedEvent, new Action<ConfigDownloadedEvent>(this.OnGetFirmwareCfg));
             UpdageManager.Instance.GetProductConfig(null, null);

@@ -13,7 +13,7 @@ namespace RaltaNia.uwb_Pages
         {
             this.m_data = DataManager.Instance;
             this.InitializeComponent();
-            this.IistViewUpdateInfo.ItemsSource = this.m_deviceList;
+            this.ListViewUpdateInfo.ItemsSource = this.m_deviceList;
             MainThreadEventCenter.Instance.AddEvent(EventsCode.DeviceUpdateRES, new Action<DeviceUpdateRESEvent>(this.OnDeviceUpdateRESEvent));
             MainThreadEventCenter.Instance.AddEvent(EventsCode.ReqConfigDownloaded, new Action<ConfigDownloadedEvent>(this.OnGetFirmwareCfg));
             UpdageManager.Instance.GetProductConfig(null, null);

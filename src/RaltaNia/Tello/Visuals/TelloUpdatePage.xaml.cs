@@ -67,7 +67,7 @@ namespace RaltaNia.Tello_Pages
 
             deviceList = new ObservableCollection<TelloDeviceInfo>();
 
-            IistViewUpdateInfo.ItemsSource = deviceList;
+            ListViewUpdateInfo.ItemsSource = deviceList;
 
             string wifideviceStr = Application.Current.FindResource("Tello_WiFi").ToString();
             string esp32deviceStr = Application.Current.FindResource("Tello_ESP32").ToString();
