@@ -94,8 +94,3 @@ public enum SerivceIndex
     FRIMWARMCONFIG = ServiceID.UpdateService,
     FTP = ServiceID.NetService,
 }
-
-public enum ModuleType
-{
-    MTBLE = ServiceID.SerialportService,
-}

@@ -660,7 +660,7 @@ public class UpdateService : BaseService
         btPackage[len - 2] = (byte)(crc16 & 0xff);
         btPackage[len - 1] = (byte)((crc16 >> 8) & 0xff);
     
-        PostServiceEvent((int)ModuleType.MTBLE, new PortSendEvent(deviceName, btPackage, btPackage.Length));
+        PostServiceEvent(ServiceID.SerialportService, new PortSendEvent(deviceName, btPackage, btPackage.Length));
     }
     
     #endregion
